@@ -1,0 +1,9 @@
+using System.Net.Http;
+using Newtonsoft.Json;
+
+namespace Bribeto.Droid
+{
+	public class LinkerPleaseInclude
+	{
+	}
+}

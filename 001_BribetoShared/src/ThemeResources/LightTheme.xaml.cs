@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+
+
+namespace Bribeto.Shared.ThemeResources
+{
+    public partial class LightTheme : ResourceDictionary
+    {
+        public LightTheme()
+        {
+            InitializeComponent();
+        }
+    }
+}
