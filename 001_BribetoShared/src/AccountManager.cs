@@ -5,13 +5,11 @@ using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using Bribeto.Shared.Models;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Bribeto.Shared.Events;
 using ReactiveUI;
-using Bribeto.Shared.Views;
 using Bribeto.SharedResources;
 using Plugin.Connectivity;
 

@@ -2,17 +2,14 @@ using System;
 using System.Threading.Tasks;
 using ReactiveUI;
 using Xamarin.Forms;
-using Bribeto.Shared.Extensions;
 using Bribeto.Shared.Events;
 using System.Reactive;
 using System.Threading;
 using System.Globalization;
-using ZXing;
 using System.Timers;
 using System.Text.RegularExpressions;
 using SQLite;
 using Newtonsoft.Json;
-using ZXing.Net.Mobile.Forms;
 using System.Linq;
 using System.Text;
 
@@ -152,6 +149,15 @@ namespace Bribeto.Shared
 		static Page homeView;
 		public static Page RootPage => homeView;
 		public static INavigation Navigation => ((AppShell)RootPage).Navigation;
+		public static INavigation NavigationPage { get; set; }
+
+		/// <summary>
+		/// Background fetch: loads the messages, so a notification badge or the next start has them.
+		/// </summary>
+		public static Task PerformFetch()
+		{
+			return MsgManager.Instance.GetData();
+		}
 
 		public static bool UseAnimation()
 		{

@@ -167,7 +167,7 @@ namespace Bribeto.Shared
                 FeedbackItem item = new FeedbackItem { Email = EmailEntry.Text, Message = MessageEntry.Text};
                 // The result is not inspected, and the form is not cleared, so the entered text
                 // stays after sending.
-                var res = await ((HelpViewModel)BindingContext).SendFeedback(item);
+                await ((HelpViewModel)BindingContext).SendFeedback(item);
             }
             catch (Exception e)
             {

@@ -1,5 +1,4 @@
 using System;
-using Bribeto.Mobile;
 using Xamarin.Forms;
 
 namespace Bribeto.Shared

@@ -1,4 +1,3 @@
-using AllaNor;
 using ReactiveUI;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
@@ -8,7 +7,6 @@ using Bribeto.SharedResources;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using NodaTime;
-using Plugin.Calendar.Models;
 using Xamarin.Essentials;
 
 namespace Bribeto.Shared

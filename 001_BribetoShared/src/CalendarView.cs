@@ -5,7 +5,6 @@ using ReactiveUI;
 using Xamarin.Plugin.Calendar.Controls;
 using Newtonsoft.Json;
 using System.Reactive.Disposables;
-using Xamarin.Plugin.Calendar.Enums;
 using System.IO;
 using System.Reactive.Linq;
 using Bribeto.SharedResources;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
-using CSharpClient.Scraping;
-using Plugin.CrossPlatformTintedImage.Abstractions;
 using Plugin.Share;
 using Xamarin.Essentials;
 
@@ -45,6 +43,8 @@ namespace Bribeto.Shared
     /// </summary>
     public class CommandListViewGeneric<CommandListCellT> : ListView 
     {
+        public event EventHandler<ItemTappedEventArgs> ItemTappedHandled;
+
 		#region Fields
 
         #endregion
@@ -97,6 +97,7 @@ namespace Bribeto.Shared
                 {
                     App.RootPage.DisplayAlert("Error", ee.Message, "OK");
                 }
+                ItemTappedHandled?.Invoke(this, args);
             };
         }
 
@@ -128,7 +129,7 @@ namespace Bribeto.Shared
 
             // /u/# tag  must be signed in
             if (url.IndexOf("#apzr=auth") != -1)
-                if (!AccountManager.Instance.Account.CheckSignedIn())
+                if (!AccountManager.Instance.Account.CheckSignedIn(App.RootPage))
                     return null;
 
             if (WebViewWithStatus.CheckAndHandleNonBrowserUrl(url))

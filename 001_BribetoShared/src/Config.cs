@@ -32,6 +32,10 @@ namespace Bribeto.Shared
         public static readonly DateTimeZone TIME_ZONE = DateTimeZoneProviders.Tzdb["US/Pacific"];
         public const string URL_APPSTORE = "https://itunes.apple.com/us/app/northgate-owls/id0000000000?ls=1&mt=8";
         public const string URL_GOOGLEPLAY = "https://play.google.com/store/apps/details?id=com.example.schoolapp";
+        public const string NAME = BRAND_NAME;
+        public const string APP_RATE_URL = URL_GOOGLEPLAY;
+        public const string REGISTER_URL = URL_BASE + "user/login";
+        public static Dictionary<string, string> TOP_MENU_LINKS = new Dictionary<string, string>();
         public const string GOOGLE_OAUTH2_CLIENT_ID = "YOUR_GOOGLE_OAUTH2_CLIENT_ID.apps.googleusercontent.com";
         public const string GOOGLE_SERVER_OAUTH2_CLIENT_ID = "YOUR_GOOGLE_OAUTH2_CLIENT_ID.apps.googleusercontent.com";
         public const string AZUREAD_CLIENT_ID = "YOUR_AZUREAD_CLIENT_ID";

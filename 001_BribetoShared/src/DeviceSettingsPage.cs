@@ -3,11 +3,10 @@ using Xamarin.Forms;
 using ReactiveUI;
 using ReactiveUI.XamForms;
 using Bribeto.SharedResources;
-using Plugin.Calendars;
 
 namespace Bribeto.Shared
 {
-    public class DeviceSettingsPage : ContentPage, IViewFor<DeviceSettingsViewModel>, IActivatable
+    public class DeviceSettingsPage : ContentPage, IViewFor<DeviceSettingsViewModel>, IActivatableView
     {
         protected ReactiveSwitchCell<DeviceSettingsViewModel> CalendarSwitch;
         public static readonly BindableProperty ViewModelProperty = BindableProperty.Create(

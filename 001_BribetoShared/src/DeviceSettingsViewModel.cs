@@ -1,11 +1,7 @@
 using System;
 using System.Threading.Tasks;
-using Plugin.Calendars;
-using Plugin.Calendars.Abstractions;
 using Xamarin.Forms;
 using ReactiveUI;
-using Plugin.Permissions.Abstractions;
-using Plugin.Permissions;
 
 namespace Bribeto.Shared
 {

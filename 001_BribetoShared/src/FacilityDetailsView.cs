@@ -3,7 +3,6 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Bribeto.Shared.Events;
 using Xamarin.Forms;
-using XamarinShortcutBadger;
 using ReactiveUI;
 using System.Reactive;
 using Bribeto.SharedResources;

@@ -1,8 +1,6 @@
 using System;
 using Bribeto.Shared;
-using Bribeto.Shared.Services;
 
-using ReactiveUI.XamForms;
 
 using Xamarin.Forms;
 
@@ -124,7 +122,7 @@ namespace Bribeto.Shared
             btnSettings.BindingContext = AccountManager.Instance.Account;
 
             // Only staff see the QR button, and it hides again when IsStaff turns false.
-            btnSettings.SetBinding(Button.IsVisibleProperty, nameof(Account.IsStaff), BindingMode.OneWay);
+            btnSettings.SetBinding(Button.IsVisibleProperty, nameof(AccountModel.IsStaff), BindingMode.OneWay);
 
             btnSettings.Clicked += async (sender, e) =>
             {

@@ -4,7 +4,6 @@ using System;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Net.Http.Headers;
-using Bribeto.Shared.Misc;
 using System.Linq;
 using Xamarin.Forms;
 using Bribeto.Shared;
@@ -15,11 +14,6 @@ using System.Text;
 
 namespace Bribeto.Shared
 {
-    public interface IInfoMenuManager
-    {
-
-    }
-
     public class InfoMenuManagerT<TListItem, TItem> : ProxyList<TListItem>, IInfoMenuManager where TItem : InfoMenu
     {
         protected string _urlPath;

@@ -29,7 +29,7 @@ namespace Bribeto.Shared
         void TrackEvent(string eventName, IDictionary<string, string> parameters);
     }
 
-    public interface IInfoMenuManager
+    public interface IInfoMenuManager : System.Collections.IEnumerable
     {
         /// <summary>
         /// Takes an untyped object, so the caller and the implementer must agree on the real list

@@ -2,12 +2,9 @@ using System;
 using System.Reactive.Linq;
 using System.Reactive.Disposables;
 using ReactiveUI;
-using ReactiveUI.XamForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Linq.Expressions;
-using Plugin.Settings;
-using Plugin.Settings.Abstractions;
 using Bribeto.SharedResources;
 
 namespace Bribeto.Shared {

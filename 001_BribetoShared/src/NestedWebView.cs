@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Xamarin.Forms;
-using Plugin.CrossPlatformTintedImage.Abstractions;
 using Xamarin.Essentials;
 
 namespace Bribeto.Shared

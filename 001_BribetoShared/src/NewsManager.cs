@@ -13,7 +13,6 @@ using System.Text.RegularExpressions;
 using System.Net.Http.Headers;
 using ReactiveUI;
 using Bribeto.Shared.Events;
-using Plugin.Calendar.Platforms.Android.Extensions;
 
 namespace Bribeto.Shared
 {

@@ -65,7 +65,7 @@ namespace Bribeto.Shared
             return false;
         }
 
-		public ReactiveCommand DoLoadItems { get; protected set; }
+		public ReactiveCommand<System.Reactive.Unit, Task> DoLoadItems { get; protected set; }
 
         protected async Task DoLoadItemsImpl()
         {

@@ -2,8 +2,6 @@ using Xamarin.Forms;
 using System.Net.Http;
 using ReactiveUI;
 using System.Net.Http.Headers;
-using Plugin.Calendars;
-using Plugin.Share;
 
 namespace Bribeto.Shared
 {

@@ -1,7 +1,6 @@
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using ReactiveUI;
-using ReactiveUI.XamForms;
 using Xamarin.Forms;
 
 namespace Bribeto.Shared {

@@ -3,10 +3,7 @@ using System.Net.Http;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using Noda.Common;
 using Xamarin.Essentials;
-using ZXing.Common;
-using static Xamarin.Essentials.Permissions;
 
 namespace Bribeto.Shared
 {

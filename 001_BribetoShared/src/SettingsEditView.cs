@@ -1,7 +1,5 @@
 using System;
 using Bribeto.SharedResources;
-using Noda.Bind;
-using Noda.Common;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using ReactiveUI;
 using Xamarin.Forms;
-using Bribeto.Shared.Controls;
 using Bribeto.Shared.Events;
 using Bribeto.SharedResources;
 

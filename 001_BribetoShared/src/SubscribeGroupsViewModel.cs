@@ -1,6 +1,5 @@
 using System.Reactive;
 using ReactiveUI;
-using Bribeto.Shared.Controls;
 
 namespace Bribeto.Shared
 {

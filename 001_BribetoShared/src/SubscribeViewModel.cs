@@ -4,7 +4,6 @@ using System.Reactive.Linq;
 using ReactiveUI;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Bribeto.Shared.Controls;
 using Bribeto.Shared.Events;
 
 namespace Bribeto.Shared

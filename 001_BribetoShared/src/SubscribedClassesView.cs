@@ -2,7 +2,6 @@ using System;
 using System.Reactive.Linq;
 using Bribeto.Shared.Events;
 using Xamarin.Forms;
-using XamarinShortcutBadger;
 using ReactiveUI;
 using System.Reactive;
 using Bribeto.SharedResources;

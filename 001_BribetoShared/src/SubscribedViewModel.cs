@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using ReactiveUI;
 using Xamarin.Essentials;
-using Bribeto.Shared.Controls;
 using Bribeto.Shared.Events;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;

@@ -3,7 +3,6 @@ using ReactiveUI;
 using Xamarin.Forms;
 
 using Bribeto.Shared.Events;
-using Bribeto.Shared.Services;
 using Bribeto.SharedResources;
 
 

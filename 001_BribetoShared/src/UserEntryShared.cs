@@ -5,9 +5,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 
 using System.Runtime.CompilerServices;
-using Bribeto.Shared.Services;
 using Bribeto.SharedResources;
-using Microsoft.AppCenter.Crashes;
 
 
 namespace Bribeto.Shared
