@@ -8,7 +8,8 @@ namespace Bribeto.Shared
 {
     /// <summary>
     /// HTTP client for the app's servers. Each request carries the platform's cookies for its base
-    /// URL. A platform may register its own HttpMessageHandler with the DependencyService.
+    /// URL, and the cookies that come back are stored there. A platform may register its own
+    /// HttpMessageHandler with the DependencyService.
     /// </summary>
     public class RestClient
     {
@@ -64,7 +65,15 @@ namespace Bribeto.Shared
             {
                 request.Headers.TryAddWithoutValidation("Cookie", cookies);
             }
-            return await _client.SendAsync(request).ConfigureAwait(false);
+            var response = await _client.SendAsync(request).ConfigureAwait(false);
+            if (response.Headers.TryGetValues("Set-Cookie", out var setCookies))
+            {
+                foreach (var setCookie in setCookies)
+                {
+                    PersistentCookies.Instance?.SaveFromHeader(setCookie);
+                }
+            }
+            return response;
         }
     }
 }

@@ -38,6 +38,7 @@ namespace Bribeto.Host
                 App = new App();
                 Application.SetCurrentApplication(App);
                 App.SendStart();
+                Screen.Render();
                 App.Instance.InvokeInitialAppReg();
             }).Wait();
             HostPlatform.Loop.WaitIdle();

@@ -212,6 +212,8 @@ namespace Bribeto.Host
             }
         }
 
+        static string Marked(VisualElement field) => field.BackgroundColor == Color.Yellow ? " (highlighted)" : "";
+
         static string WebText(WebViewSource source)
         {
             switch (source)
@@ -258,11 +260,11 @@ namespace Bribeto.Host
                     AddTarget("tap", caption, _ => { if (button.IsEnabled) ((IButtonController)button).SendClicked(); });
                     return;
                 case Entry entry:
-                    Line(depth, $"<{entry.Placeholder}: {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}>{(entry.IsEnabled ? "" : " (locked)")}");
+                    Line(depth, $"<{entry.Placeholder}: {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}>{(entry.IsEnabled ? "" : " (locked)")}{Marked(entry)}");
                     AddTarget("type", entry.Placeholder, s => entry.Text = s);
                     return;
                 case Editor editor:
-                    Line(depth, $"<{editor.Placeholder ?? "text"}: {editor.Text}>");
+                    Line(depth, $"<{editor.Placeholder ?? "text"}: {editor.Text}>{Marked(editor)}");
                     AddTarget("type", editor.Placeholder ?? "text", s => editor.Text = s);
                     return;
                 case SearchBar search:
@@ -271,8 +273,11 @@ namespace Bribeto.Host
                     return;
                 case Picker picker:
                     var items = picker.Items.Count > 0 ? picker.Items.Cast<string>().ToList() : (picker.ItemsSource?.Cast<object>().Select(o => o?.ToString()).ToList() ?? new List<string>());
-                    Line(depth, $"{picker.Title}: {(picker.SelectedIndex >= 0 && picker.SelectedIndex < items.Count ? items[picker.SelectedIndex] : "(none)")}  ({string.Join(", ", items)})");
-                    AddTarget("pick", picker.Title, s => picker.SelectedIndex = items.FindIndex(i => string.Equals(i, s, StringComparison.OrdinalIgnoreCase)));
+                    var selected = picker.SelectedIndex >= 0 && picker.SelectedIndex < items.Count ? items[picker.SelectedIndex] : "(none)";
+                    Line(depth, $"{picker.Title}: {selected}  ({string.Join(", ", items)})");
+                    Action<string> pick = s => picker.SelectedIndex = items.FindIndex(i => string.Equals(i, s, StringComparison.OrdinalIgnoreCase));
+                    AddTarget("pick", picker.Title, pick);
+                    AddTarget("pick", selected, pick);
                     return;
                 case Switch sw:
                     Line(depth, sw.IsToggled ? "(on)" : "(off)");
@@ -470,6 +475,10 @@ namespace Bribeto.Host
                     if (dialog == null)
                     {
                         return "No alert is open.";
+                    }
+                    if (!dialog.Buttons.Any(b => b.Equals(rest, StringComparison.OrdinalIgnoreCase)))
+                    {
+                        return $"The alert has no button \"{rest}\".";
                     }
                     _pending.Remove(dialog);
                     dialog.Answer(rest);

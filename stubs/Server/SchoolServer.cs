@@ -6,6 +6,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
@@ -102,20 +104,38 @@ namespace Bribeto.Server
             _lastModified = now > _lastModified ? now : _lastModified.AddSeconds(1);
         }
 
-        Session GetSession(HttpContext c, bool create = false)
+        static string Sign(string text) => Convert.ToHexString(HMACSHA256.HashData(Encoding.UTF8.GetBytes("bribeto-stand-in"), Encoding.UTF8.GetBytes(text)));
+
+        /// <summary>
+        /// The session of the request's cookie. The cookie names its device and user and is signed,
+        /// so a session outlives a restart of this server.
+        /// </summary>
+        Session GetSession(HttpContext c)
         {
-            if (c.Request.Cookies.TryGetValue(CookieName, out var token) && _sessions.TryGetValue(token, out var s))
+            if (c.Request.Cookies.TryGetValue(CookieName, out var token))
             {
-                return s;
+                if (_sessions.TryGetValue(token, out var known))
+                {
+                    return known;
+                }
+                var parts = token.Split('.');
+                if (parts.Length == 3 && Sign(parts[0] + "." + parts[1]) == parts[2])
+                {
+                    return _sessions[token] = new Session { Token = token, Uuid = parts[0], User = _users.FirstOrDefault(u => u.Sid.ToString() == parts[1]) };
+                }
             }
-            if (!create)
-            {
-                return new Session();
-            }
-            s = new Session { Token = Guid.NewGuid().ToString("N") };
+            return new Session();
+        }
+
+        /// <summary>
+        /// Hands the device a cookie for its session as it now stands.
+        /// </summary>
+        void IssueCookie(HttpContext c, Session s)
+        {
+            var payload = $"{s.Uuid}.{s.User?.Sid ?? 0}";
+            s.Token = payload + "." + Sign(payload);
             _sessions[s.Token] = s;
             c.Response.Headers.Append("Set-Cookie", $"{CookieName}={s.Token}; Domain=example; Path=/");
-            return s;
         }
 
         HashSet<long> Follows(Session s)
@@ -189,10 +209,11 @@ namespace Bribeto.Server
                 var form = c.Request.ReadFormAsync().Result;
                 lock (_lock)
                 {
-                    var s = GetSession(c, true);
+                    var s = GetSession(c);
                     s.Uuid = form["uuid"];
+                    _devices.TryAdd(s.Uuid, null);
                     var sent = JsonSerializer.Deserialize<List<long>>(string.IsNullOrEmpty(form["facilities"]) ? "[]" : form["facilities"].ToString());
-                    if (!_devices.ContainsKey(s.Uuid))
+                    if (_devices[s.Uuid] == null)
                     {
                         _devices[s.Uuid] = sent.Append(Everyone).ToHashSet();
                     }
@@ -213,6 +234,7 @@ namespace Bribeto.Server
                         s.User = user;
                         Changed();
                     }
+                    IssueCookie(c, s);
                     var account = Account(s, alert);
                     account["flist_rm"] = new JsonArray(sent.Where(id => !Follows(s).Contains(id)).Select(id => (JsonNode)id).ToArray());
                     return Json(account);
@@ -222,7 +244,9 @@ namespace Bribeto.Server
             {
                 lock (_lock)
                 {
-                    GetSession(c).User = null;
+                    var s = GetSession(c);
+                    s.User = null;
+                    IssueCookie(c, s);
                     Changed();
                     return Json(new JsonObject());
                 }
