@@ -153,20 +153,20 @@ public class ActivityManager : ProxyList<Grouping<String, ActivityModel>>
             .GroupBy(a => a.DateHeader);
         TargetList = sortedEvents.Select(activityGroup => new Grouping<String, ActivityModel>(activityGroup.Key, activityGroup));
 
-        // Keyed by the local date object; activities that share a date are added to one list in
-        // their received order.
+        // Keyed by the local date, without the time; activities that share a date are added to one
+        // list in their received order.
         TargetList2.Clear();
         foreach (var activity in myEvents)
         {
             List<ActivityModel> al;
-            if (TargetList2.ContainsKey(activity.DateAsLocalTimeObj))
+            if (TargetList2.ContainsKey(activity.DateAsLocalTimeObj.Date))
             {
-                al = TargetList2[activity.DateAsLocalTimeObj] as List<ActivityModel>;
+                al = TargetList2[activity.DateAsLocalTimeObj.Date] as List<ActivityModel>;
             }
             else
             {
                 al = new List<ActivityModel>();
-                TargetList2[activity.DateAsLocalTimeObj] = al;
+                TargetList2[activity.DateAsLocalTimeObj.Date] = al;
             }
 
             al.Add(activity);

@@ -317,6 +317,18 @@ namespace Bribeto.Host
                     }
                     return;
             }
+            if (element is Grid grid && grid.Children.Count > 0 && grid.Children.All(c => c is Button))
+            {
+                foreach (var row in grid.Children.GroupBy(Grid.GetRow))
+                {
+                    Line(depth, string.Join(" ", row.Select(c => $"[{((Button)c).Text}]")));
+                    foreach (Button button in row)
+                    {
+                        AddTarget("tap", button.Text, _ => ((IButtonController)button).SendClicked());
+                    }
+                }
+                return;
+            }
             if (element is Layout<View> layout && layout.Children.OfType<Switch>().Any())
             {
                 var switchLabel = layout.Children.OfType<Label>().FirstOrDefault()?.Text;

@@ -47,13 +47,13 @@ namespace Xamarin.Plugin.Calendar.Controls
         public int Month
         {
             get { return _month; }
-            set { _month = value; Changed(nameof(Month)); }
+            set { if (_month != value) { _month = value; Changed(nameof(Month)); } }
         }
 
         public int Year
         {
             get { return _year; }
-            set { _year = value; Changed(nameof(Year)); }
+            set { if (_year != value) { _year = value; Changed(nameof(Year)); } }
         }
 
         public DateTime SelectedDate
@@ -61,16 +61,19 @@ namespace Xamarin.Plugin.Calendar.Controls
             get { return _selectedDate; }
             set
             {
-                _selectedDate = value;
-                Changed(nameof(SelectedDate));
-                OnPropertyChanged(nameof(SelectedDateText));
+                if (_selectedDate != value)
+                {
+                    _selectedDate = value;
+                    Changed(nameof(SelectedDate));
+                    OnPropertyChanged(nameof(SelectedDateText));
+                }
             }
         }
 
         public EventCollection Events
         {
             get { return _events; }
-            set { _events = value; Changed(nameof(Events)); }
+            set { if (_events != value) { _events = value; Changed(nameof(Events)); } }
         }
 
         public DataTemplate EventTemplate { get; set; }

@@ -155,10 +155,7 @@ namespace Bribeto.Server
                 ["short_name"] = (string)f["short_name"], ["timestamp"] = 1, ["zipcode"] = (string)f["zipcode"],
                 ["subscr"] = Follows(s).Contains((long)f["sid"]) ? 1 : 0, ["is_admin"] = 0
             };
-            if (links)
-            {
-                o["links"] = f["links"].DeepClone();
-            }
+            o["links"] = links ? f["links"].DeepClone() : new JsonArray();
             return o;
         }
 
