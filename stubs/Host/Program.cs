@@ -81,7 +81,14 @@ namespace Bribeto.Host
         static void Print(Screen screen)
         {
             string text = null;
-            HostPlatform.Loop.Invoke(() => text = screen.Render()).Wait();
+            try
+            {
+                HostPlatform.Loop.Invoke(() => text = screen.Render()).Wait();
+            }
+            catch (Exception ex)
+            {
+                text = "Cannot draw the screen: " + ex.GetBaseException() + "\n";
+            }
             Console.WriteLine("----------------------------------------");
             Console.Write(text);
             Console.WriteLine("----------------------------------------");

@@ -65,6 +65,18 @@ namespace Bribeto.Host
         /// </summary>
         public IReadOnlyList<string> PendingDialogs => _pending.Select(p => p.Text).ToList();
 
+        /// <summary>
+        /// Closes every open alert and action sheet with its last button (Cancel, No).
+        /// </summary>
+        public void DismissDialogs()
+        {
+            foreach (var dialog in _pending.ToList())
+            {
+                _pending.Remove(dialog);
+                dialog.Answer(dialog.Buttons.LastOrDefault() ?? "");
+            }
+        }
+
         public static Page CurrentPage()
         {
             var shell = Shell.Current;

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using Bribeto.Host;
+using Bribeto.Shared;
+using Xamarin.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -47,11 +50,60 @@ namespace Bribeto.Tests
         /// <summary>
         /// Runs code on the app's main thread and waits for the app to settle.
         /// </summary>
-        public void OnMain(Action action)
+        public T OnMain<T>(Func<T> func)
         {
             _ = Screen;
-            HostPlatform.Loop.Invoke(action).Wait();
+            T result = default;
+            HostPlatform.Loop.Invoke(() => result = func()).Wait();
             HostPlatform.Loop.WaitIdle();
+            return result;
+        }
+
+        public void OnMain(Action action) => OnMain(() => { action(); return 0; });
+
+        /// <summary>
+        /// Back to the Home tab with every tab at its first page and no dialog open.
+        /// </summary>
+        public void Home()
+        {
+            OnMain(() =>
+            {
+                Screen.DismissDialogs();
+                var shell = Shell.Current;
+                while (shell.Navigation.ModalStack.Count > 0)
+                {
+                    shell.Navigation.PopModalAsync(false);
+                }
+                foreach (var tab in shell.CurrentItem.Items)
+                {
+                    tab.Navigation.PopToRootAsync(false);
+                }
+                shell.CurrentItem = shell.CurrentItem.Items.First(t => t.Title == "Home");
+            });
+            Show();
+        }
+
+        /// <summary>
+        /// Signs in as that user, as the sign-in page does, unless already signed in as them.
+        /// </summary>
+        public void SignIn(string email, string password)
+        {
+            if (AccountManager.Instance.Account.Email == email && AccountManager.Instance.Account.IsSignedIn)
+            {
+                return;
+            }
+            SignOut();
+            OnMain(() => { _ = AccountManager.Instance.AppRegisterOrLogin(email, password); });
+            Home();
+        }
+
+        public void SignOut()
+        {
+            if (AccountManager.Instance.Account.IsSignedIn)
+            {
+                OnMain(() => { _ = AccountManager.LogoutAsync(); });
+            }
+            Home();
         }
     }
 

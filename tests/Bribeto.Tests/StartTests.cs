@@ -1,7 +1,8 @@
-using System.Linq;
+using System;
+using System.Reflection;
+using System.Threading;
 using Bribeto.Shared;
 using Bribeto.SharedResources;
-using Xamarin.Forms;
 using Xunit;
 
 namespace Bribeto.Tests
@@ -14,6 +15,7 @@ namespace Bribeto.Tests
         public StartTests(AppFixture app)
         {
             _app = app;
+            _app.Home();
         }
 
         [Fact]
@@ -30,7 +32,25 @@ namespace Bribeto.Tests
             Assert.Contains("Tabs: [Home] | Messages | Calendar | Classes | Groups", screen);
             Assert.Contains("Welcome back! Spring concert tickets are on sale.", screen);
             Assert.NotEqual("", Settings.AppUuid);
-            Assert.True(AccountManager.Instance.LastRegistered > System.DateTime.MinValue);
+            Assert.True(AccountManager.Instance.LastRegistered > DateTime.MinValue);
+            Assert.Equal(1, _app.OnMain(() => App.DbConnection.ExecuteScalarAsync<int>("pragma user_version;").Result));
+        }
+
+        [Fact]
+        public void ResumeRegistersAgainOnlyAfterTwoMinutes()
+        {
+            _app.Do("resume");
+            Thread.Sleep(5500);
+            var recent = AccountManager.Instance.LastRegistered;
+            Assert.True(DateTime.UtcNow - recent < TimeSpan.FromSeconds(120));
+
+            var field = typeof(AccountManager).GetField("_lastRegistered", BindingFlags.Instance | BindingFlags.NonPublic);
+            var old = DateTime.UtcNow.AddSeconds(-200);
+            field.SetValue(AccountManager.Instance, old);
+            _app.Do("resume");
+            Thread.Sleep(5500);
+            _app.Do("show");
+            Assert.True(AccountManager.Instance.LastRegistered > old.AddSeconds(150));
         }
     }
 }
