@@ -46,11 +46,11 @@ namespace Bribeto.Shared
 
         /// <summary>
         /// Removes anything between "&lt;" and the nearest "&gt;", so "&lt;b&gt;Art&lt;/b&gt; club"
-        /// becomes "Art club"; a null source is not handled here.
+        /// becomes "Art club"; a null source gives an empty string.
         /// </summary>
         public static string StripHtmlTags(string source)
         {
-            return _htmlRegex.Replace(source, string.Empty);
+            return _htmlRegex.Replace(source ?? "", string.Empty);
         }
 
         /// <summary>

@@ -351,8 +351,20 @@ namespace Bribeto.Server
             app.MapGet("/portal.example/user/staff.json", (long? f) =>
                 Json(new JsonArray(_seed["staff"].AsArray().Where(i => f == null || (long)i["f_id"] == f).Select(i => i.DeepClone()).ToArray())));
             app.MapGet("/portal.example/api/staff/", () => Json(new JsonArray(_seed["staff"].AsArray().Select(i => i.DeepClone()).ToArray())));
-            app.MapGet("/portal.example/api/{name}", (string name) =>
-                Json(new JsonArray(_seed["info"].AsArray().Where(i => (string)i["tag"] == name).Select(i => i.DeepClone()).ToArray())));
+            app.MapGet("/portal.example/api/{name}", (HttpContext c, string name) =>
+            {
+                var items = _seed["info"].AsArray().Where(i => (string)i["tag"] == name).ToList();
+                if (items.Count == 0)
+                {
+                    return Results.NotFound();
+                }
+                lock (_lock)
+                {
+                    return items.Any(i => (bool?)i["auth"] == true) && GetSession(c).User == null
+                        ? Results.StatusCode(403)
+                        : Json(new JsonArray(items.Select(i => i.DeepClone()).ToArray()));
+                }
+            });
 
             // app.example
             app.MapGet("/app.example/m", (HttpContext c) =>

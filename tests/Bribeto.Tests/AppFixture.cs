@@ -69,17 +69,24 @@ namespace Bribeto.Tests
             OnMain(() =>
             {
                 Screen.DismissDialogs();
-                var shell = Shell.Current;
-                while (shell.Navigation.ModalStack.Count > 0)
+                while (Shell.Current.Navigation.ModalStack.Count > 0)
                 {
-                    shell.Navigation.PopModalAsync(false);
+                    Shell.Current.Navigation.PopModalAsync(false);
                 }
-                foreach (var tab in shell.CurrentItem.Items)
-                {
-                    tab.Navigation.PopToRootAsync(false);
-                }
-                shell.CurrentItem = shell.CurrentItem.Items.First(t => t.Title == "Home");
             });
+            var tabs = OnMain(() => Shell.Current.CurrentItem.Items.ToList());
+            foreach (var tab in tabs.Where(t => t.Stack.Count > 1))
+            {
+                while (OnMain(() => tab.Stack.Count) > 1)
+                {
+                    OnMain(() =>
+                    {
+                        Shell.Current.CurrentItem = tab;
+                        _ = Shell.Current.GoToAsync("..");
+                    });
+                }
+            }
+            OnMain(() => Shell.Current.CurrentItem = tabs.First(t => t.Title == "Home"));
             Show();
         }
 
