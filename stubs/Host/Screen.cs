@@ -273,7 +273,10 @@ namespace Bribeto.Host
                     return;
                 case Entry entry:
                     Line(depth, $"<{entry.Placeholder}: {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}>{(entry.IsEnabled ? "" : " (locked)")}{Marked(entry)}");
-                    AddTarget("type", entry.Placeholder, s => entry.Text = s);
+                    if (entry.IsEnabled)
+                    {
+                        AddTarget("type", entry.Placeholder, s => entry.Text = s);
+                    }
                     return;
                 case Editor editor:
                     Line(depth, $"<{editor.Placeholder ?? "text"}: {editor.Text}>{Marked(editor)}");

@@ -147,7 +147,7 @@ namespace Bribeto.Server
             return s.Uuid != null && _devices.TryGetValue(s.Uuid, out var f) ? f : new HashSet<long> { Everyone };
         }
 
-        JsonObject Facility(JsonNode f, Session s, bool links)
+        JsonObject Facility(JsonNode f, Session s)
         {
             var o = new JsonObject
             {
@@ -155,7 +155,7 @@ namespace Bribeto.Server
                 ["short_name"] = (string)f["short_name"], ["timestamp"] = 1, ["zipcode"] = (string)f["zipcode"],
                 ["subscr"] = Follows(s).Contains((long)f["sid"]) ? 1 : 0, ["is_admin"] = 0
             };
-            o["links"] = links ? f["links"].DeepClone() : new JsonArray();
+            o["links"] = f["links"].DeepClone();
             return o;
         }
 
@@ -424,7 +424,7 @@ namespace Bribeto.Server
                     var s = GetSession(c);
                     var wanted = ids?.Split(',').Select(long.Parse).ToHashSet();
                     var list = _seed["facilities"].AsArray().Where(f => wanted == null || wanted.Contains((long)f["sid"]))
-                        .Select(f => (JsonNode)Facility(f, s, c.Request.Query["smenu"] == "link"));
+                        .Select(f => (JsonNode)Facility(f, s));
                     return Json(new JsonArray(list.ToArray()));
                 }
             });
@@ -437,9 +437,9 @@ namespace Bribeto.Server
                     {
                         return Json(new JsonObject { ["alert"] = "Please sign in to follow classes and groups." });
                     }
-                    if (id == Everyone && !on)
+                    if (on && (bool?)_seed["facilities"].AsArray().FirstOrDefault(f => (long)f["sid"] == id)?["closed"] == true)
                     {
-                        return Json(new JsonObject { ["alert"] = "Everyone cannot be unfollowed." });
+                        return Json(new JsonObject { ["alert"] = "This group is not open to new followers." });
                     }
                     if (on)
                     {

@@ -48,6 +48,20 @@ namespace Bribeto.Tests
         }
 
         /// <summary>
+        /// Draws the screen until it shows the text, for work that runs off the main thread;
+        /// returns every screen drawn.
+        /// </summary>
+        public string ShowUntil(string text)
+        {
+            var seen = "";
+            for (var end = DateTime.UtcNow.AddSeconds(10); !seen.Contains(text) && DateTime.UtcNow < end; System.Threading.Thread.Sleep(100))
+            {
+                seen += Show();
+            }
+            return seen;
+        }
+
+        /// <summary>
         /// Runs code on the app's main thread and waits for the app to settle.
         /// </summary>
         public T OnMain<T>(Func<T> func)
@@ -95,12 +109,11 @@ namespace Bribeto.Tests
         /// </summary>
         public void SignIn(string email, string password)
         {
-            if (AccountManager.Instance.Account.Email == email && AccountManager.Instance.Account.IsSignedIn)
+            if (AccountManager.Instance.Account.Email != email || !AccountManager.Instance.Account.IsSignedIn)
             {
-                return;
+                SignOut();
+                OnMain(() => { _ = AccountManager.Instance.AppRegisterOrLogin(email, password); });
             }
-            SignOut();
-            OnMain(() => { _ = AccountManager.Instance.AppRegisterOrLogin(email, password); });
             Home();
         }
 
