@@ -107,7 +107,7 @@ namespace Bribeto.Host
             {
                 Thread.Sleep(50);
                 var quiet = DateTime.UtcNow.Ticks - Interlocked.Read(ref _lastActivity);
-                if (_queue.Count == 0 && _busy == 0 && PendingRequests == 0 && quiet > TimeSpan.FromMilliseconds(quietMs).Ticks)
+                if (_queue.Count == 0 && _busy == 0 && PendingRequests == 0 && ThreadPool.PendingWorkItemCount == 0 && quiet > TimeSpan.FromMilliseconds(quietMs).Ticks)
                 {
                     return;
                 }

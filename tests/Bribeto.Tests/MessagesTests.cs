@@ -82,6 +82,15 @@ namespace Bribeto.Tests
             shown = _app.Show();
             Assert.Contains("== Message ==", shown);
             Assert.Contains("web page https://school.example/news/newsletter", shown);
+
+            _app.Home();
+            _app.OnMain(() =>
+            {
+                App.Instance.LaunchMsgId = 9001;
+                _ = MsgManager.Instance.GetData();
+            });
+            Assert.Contains("web text: School is closed on Monday for the holiday.", _app.ShowUntil("web text"));
+            Assert.Null(App.Instance.LaunchMsgId);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using Bribeto.Shared;
 using Android.Runtime;
 using Android.Webkit;
 
+[assembly: Xamarin.Forms.Dependency(typeof(AllaNorX.Droid.PersistentCookies_Droid))]
 namespace AllaNorX.Droid
 {
     public class PersistentCookies_Droid : PersistentCookies

@@ -16,6 +16,7 @@ using Plugin.CurrentActivity;
 using AndroidX.Core.Content;
 using Plugin.Connectivity;
 
+[assembly: Xamarin.Forms.Dependency(typeof(AllaNorX.Droid.XAppInfo_Android))]
 namespace AllaNorX.Droid
 {
     public class XAppInfo_Android : Java.Lang.Object,IXAppInfo

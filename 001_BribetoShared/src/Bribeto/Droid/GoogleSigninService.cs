@@ -11,6 +11,7 @@ using Plugin.CurrentActivity;
 using Xamarin.Forms;
 using Bribeto.Shared;
 
+[assembly: Dependency(typeof(Bribeto.Droid.GoogleSigninService))]
 namespace Bribeto.Droid
 {
     public class GoogleSigninService : Java.Lang.Object, IGoogleSigninService
