@@ -100,7 +100,7 @@ namespace Bribeto.Host
         /// Waits until the app has been quiet for a moment: no work queued, none running and no
         /// request to the server open.
         /// </summary>
-        public void WaitIdle(int quietMs = 300, int maxMs = 15000)
+        public void WaitIdle(int quietMs = 400, int maxMs = 15000)
         {
             var end = DateTime.UtcNow.AddMilliseconds(maxMs);
             while (DateTime.UtcNow < end)
