@@ -13,15 +13,11 @@ namespace Bribeto.Shared
 
         public string Title { get; protected set; }
         public string Description { get; protected set; }
-        public TimeSpan Duration { get; protected set; }
-        public Action OnTap { get; protected set; }
 
         public void Notify(string title, string description, TimeSpan? duration = null, Action onTap = null, bool isDismissable = true)
         {
             Title = title;
             Description = description;
-            Duration = duration ?? TimeSpan.FromSeconds(3);
-            OnTap = onTap;
             Console.WriteLine($"Toast: {title}: {description}");
             Device.BeginInvokeOnMainThread(() => MessagingCenter.Send(this, ToastSignalName));
         }

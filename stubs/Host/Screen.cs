@@ -35,7 +35,6 @@ namespace Bribeto.Host
         readonly List<Target> _targets = new List<Target>();
         readonly List<Pending> _pending = new List<Pending>();
         readonly List<string> _toasts = new List<string>();
-        Toaster _lastToast;
         Page _shown;
         StringBuilder _out;
 
@@ -53,17 +52,8 @@ namespace Bribeto.Host
                 Buttons = a.Buttons.Concat(new[] { a.Destruction, a.Cancel }).Where(b => b != null).ToArray(),
                 Answer = b => a.SetResult(a.Buttons.Concat(new[] { a.Destruction, a.Cancel }).FirstOrDefault(x => x != null && x.Equals(b, StringComparison.OrdinalIgnoreCase)))
             }));
-            MessagingCenter.Subscribe<Toaster>(this, Toaster.ToastSignalName, t =>
-            {
-                _toasts.Add($"TOAST {t.Title}: {t.Description}");
-                _lastToast = t;
-            });
+            MessagingCenter.Subscribe<Toaster>(this, Toaster.ToastSignalName, t => _toasts.Add($"TOAST {t.Title}: {t.Description}"));
         }
-
-        /// <summary>
-        /// The alerts and action sheets waiting for an answer, newest last.
-        /// </summary>
-        public IReadOnlyList<string> PendingDialogs => _pending.Select(p => p.Text).ToList();
 
         /// <summary>
         /// Closes every open alert and action sheet with its last button (Cancel, No).
@@ -535,9 +525,6 @@ namespace Bribeto.Host
                     return null;
                 case "link":
                     Application.Current.SendOnAppLinkRequestReceived(new Uri(rest));
-                    return null;
-                case "toast":
-                    _lastToast?.OnTap?.Invoke();
                     return null;
                 case "tab":
                 case "tap":
