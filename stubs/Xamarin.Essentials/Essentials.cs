@@ -97,7 +97,6 @@ namespace Xamarin.Essentials
     public sealed class DeviceIdiom
     {
         public static readonly DeviceIdiom Phone = new DeviceIdiom();
-        public static readonly DeviceIdiom Tablet = new DeviceIdiom();
     }
 
     public static class DeviceInfo
@@ -120,8 +119,6 @@ namespace Xamarin.Essentials
 
     public static class MainThread
     {
-        public static void BeginInvokeOnMainThread(Action action) => Xamarin.Forms.Device.BeginInvokeOnMainThread(action);
-
         public static Task InvokeOnMainThreadAsync(Action action) => Xamarin.Forms.Device.InvokeOnMainThreadAsync(action);
     }
 
@@ -208,18 +205,13 @@ namespace Xamarin.Essentials
         public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
     }
 
-    public class MediaPickerOptions
-    {
-        public string Title { get; set; }
-    }
-
     public static class MediaPicker
     {
         /// <summary>
         /// The newest picture in the Pictures folder of the app's data folder; null (cancelled) when
         /// there is none.
         /// </summary>
-        public static Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null)
+        public static Task<FileResult> PickPhotoAsync()
         {
             var dir = new DirectoryInfo(Path.Combine(FileSystem.AppDataDirectory, "Pictures"));
             var newest = dir.Exists ? dir.GetFiles().OrderByDescending(f => f.LastWriteTimeUtc).FirstOrDefault() : null;
