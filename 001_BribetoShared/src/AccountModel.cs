@@ -43,6 +43,7 @@ namespace Bribeto.Shared
                 {
                     firstName = value;
                     NotifyPropertyChanged("FirstName");
+                    NotifyPropertyChanged("FullName");
                 }
             }
         }
@@ -58,6 +59,7 @@ namespace Bribeto.Shared
                 {
                     lastName = value;
                     NotifyPropertyChanged("LastName");
+                    NotifyPropertyChanged("FullName");
                 }
             }
         }

@@ -44,6 +44,11 @@ namespace Bribeto.Shared
 			}
 
 			var lnk = uri.ToString().Replace("https://school.example/", string.Empty).Trim();
+			try {
+				await Shell.Current.GoToAsync(lnk);
+			} catch (Exception ex) {
+				Console.WriteLine("OnAppLinkRequestReceived: " + ex.GetBaseException().Message);
+			}
 
 			base.OnAppLinkRequestReceived(uri);
 		}

@@ -2,6 +2,7 @@ using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using ReactiveUI;
+using ReactiveUI.XamForms;
 using Xamarin.Forms;
 
 namespace Bribeto.Shared {

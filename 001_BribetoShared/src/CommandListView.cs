@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
+using Plugin.CrossPlatformTintedImage.Abstractions;
 using Plugin.Share;
 using Xamarin.Essentials;
 

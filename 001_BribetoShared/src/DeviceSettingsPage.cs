@@ -3,6 +3,7 @@ using Xamarin.Forms;
 using ReactiveUI;
 using ReactiveUI.XamForms;
 using Bribeto.SharedResources;
+using Plugin.Calendars;
 
 namespace Bribeto.Shared
 {

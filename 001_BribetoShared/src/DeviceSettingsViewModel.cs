@@ -1,7 +1,11 @@
 using System;
 using System.Threading.Tasks;
+using Plugin.Calendars;
+using Plugin.Calendars.Abstractions;
 using Xamarin.Forms;
 using ReactiveUI;
+using Plugin.Permissions.Abstractions;
+using Plugin.Permissions;
 
 namespace Bribeto.Shared
 {

@@ -1,6 +1,7 @@
 using System;
 using Bribeto.Shared;
 
+using ReactiveUI.XamForms;
 
 using Xamarin.Forms;
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using Newtonsoft.Json;
+using Plugin.Connectivity;
 using Bribeto.Shared.Events;
 using Bribeto.SharedResources;
 using ReactiveUI;

@@ -2,6 +2,7 @@ using System;
 using System.Reactive.Linq;
 using System.Reactive.Disposables;
 using ReactiveUI;
+using ReactiveUI.XamForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Linq.Expressions;
@@ -81,11 +82,9 @@ namespace Bribeto.Shared {
 					if (isStaff) {
 						action = await App.RootPage.DisplayActionSheet("Add Message", AppResources.Cancel, null, actions);
 					} 
-					// Cancel or a dismissed sheet falls through to the else branch and opens the
-					// web page.
 					if (action == actions [0]) {
 						OpenPage (new MsgUploadView ());
-					} else {
+					} else if (action == actions [1]) {
 					    OpenPage(new WebViewPage("https://portal.example/api/user/app-msg-to-user/", null));
 					}
 				} else {

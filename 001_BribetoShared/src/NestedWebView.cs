@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Xamarin.Forms;
+using Plugin.CrossPlatformTintedImage.Abstractions;
 using Xamarin.Essentials;
 
 namespace Bribeto.Shared

@@ -2,6 +2,8 @@ using Xamarin.Forms;
 using System.Net.Http;
 using ReactiveUI;
 using System.Net.Http.Headers;
+using Plugin.Calendars;
+using Plugin.Share;
 
 namespace Bribeto.Shared
 {

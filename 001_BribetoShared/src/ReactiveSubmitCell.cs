@@ -1,6 +1,7 @@
 using System.Linq.Expressions;
 using ReactiveUI;
 using Xamarin.Forms;
+using ReactiveUI.XamForms;
 using System.Reactive.Linq;
 
 namespace Bribeto.Shared

@@ -33,11 +33,11 @@ namespace Bribeto.Shared
             set => Preferences.Set("hallpass_expires", value);
         }
 
-        public static string DeprecatedPushToken
-        {
-            get => Preferences.Get(App.PREFS_PUSHTOKEN, "");
-            set => Preferences.Set(App.PREFS_PUSHTOKEN, value);
-        }
+        /// <summary>
+        /// The push token where the older settings plugin kept it: the app's default shared
+        /// preferences.
+        /// </summary>
+        public static string DeprecatedPushToken => Preferences.Get(App.PREFS_PUSHTOKEN, "", AppInfo.PackageName + "_preferences");
 
         public static string NewsList
         {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using System.Runtime.CompilerServices;
 using ReactiveUI;
+using ReactiveUI.XamForms;
 
 namespace Bribeto.Shared
 {

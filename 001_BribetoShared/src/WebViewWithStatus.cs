@@ -2,6 +2,8 @@ using System;
 using System.Net;
 using System.Threading;
 using Xamarin.Forms;
+using Plugin.CrossPlatformTintedImage.Abstractions;
+using Plugin.Share.Abstractions;
 using Xamarin.Essentials;
 
 namespace Bribeto.Shared

@@ -1,13 +1,18 @@
 // Stand-in for the Forms renderer: draws the app's screen as text and carries out what the user
-// types (tap, type, pick, toggle, refresh, back, answer, tab).
+// types (tap, type, pick, toggle, refresh, back, answer, tab), and what the Android head sends for
+// a push and a tapped notification (push, open).
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using Bribeto.Shared;
+using Bribeto.Shared.Events;
+using ReactiveUI;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -31,6 +36,8 @@ namespace Bribeto.Host
 
         static readonly PropertyInfo IsPlatformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
         static readonly MethodInfo SendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+
+        static readonly ConditionalWeakTable<WebView, object> Attached = new ConditionalWeakTable<WebView, object>();
 
         readonly List<Target> _targets = new List<Target>();
         readonly List<Pending> _pending = new List<Pending>();
@@ -137,7 +144,7 @@ namespace Bribeto.Host
             {
                 var tabs = shell.CurrentItem.Items.Where(t => t.IsVisible).Select(t => t == shell.CurrentItem.CurrentItem ? $"[{t.Title}]" : t.Title);
                 _out.AppendLine("Tabs: " + string.Join(" | ", tabs));
-                foreach (var tab in shell.CurrentItem.Items)
+                foreach (var tab in shell.CurrentItem.Items.Where(t => t.IsVisible))
                 {
                     AddTarget("tab", tab.Title, _ => shell.CurrentItem = tab);
                 }
@@ -229,6 +236,42 @@ namespace Bribeto.Host
         }
 
         /// <summary>
+        /// The renderer's part of EvaluateJavaScriptAsync: loads the page from the server the way
+        /// the app's requests reach it, runs its scripts and then the script asked for, and answers
+        /// with the result as JSON, as Android's web view does.
+        /// </summary>
+        static void Attach(WebView web)
+        {
+            if (Attached.TryGetValue(web, out _))
+            {
+                return;
+            }
+            Attached.Add(web, null);
+            ((IWebViewController)web).EvaluateJavaScriptRequested += async script =>
+            {
+                var engine = new Jint.Engine();
+                if (web.Source is UrlWebViewSource page)
+                {
+                    var html = await new HttpClient(DependencyService.Get<HttpMessageHandler>(), false).GetStringAsync(page.Url);
+                    foreach (Match tag in Regex.Matches(html, "<script[^>]*>(.*?)</script>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
+                    {
+                        engine.Execute(tag.Groups[1].Value);
+                    }
+                }
+                try
+                {
+                    var result = engine.Evaluate(script);
+                    return result.Type == Jint.Runtime.Types.Undefined ? "null" : new Jint.Native.Json.JsonSerializer(engine).Serialize(result).ToString();
+                }
+                catch (Jint.Runtime.JavaScriptException ex)
+                {
+                    Console.WriteLine($"[web] {ex.Message}");
+                    return "null";
+                }
+            };
+        }
+
+        /// <summary>
         /// Draws a view and what it holds; tap is the tap gesture of the nearest view around it.
         /// </summary>
         void Walk(Element element, int depth, Action tap)
@@ -289,6 +332,7 @@ namespace Bribeto.Host
                     return;
                 case WebView web:
                     Line(depth, WebText(web.Source));
+                    Attach(web);
                     return;
                 case Image image:
                     var name = ImageName(image.Source);
@@ -525,6 +569,21 @@ namespace Bribeto.Host
                     return null;
                 case "link":
                     Application.Current.SendOnAppLinkRequestReceived(new Uri(rest));
+                    return null;
+                case "push":
+                    var words = arg.Split(' ', 2);
+                    if (!uint.TryParse(words[0], out var sid))
+                    {
+                        return "Usage: push <id> <title> = <text>";
+                    }
+                    MessageBus.Current.SendMessage(new PushEvent { Sid = sid, Title = words.Length > 1 ? words[1] : "", Message = value ?? "" });
+                    return null;
+                case "open":
+                    if (!long.TryParse(rest, out var msgId))
+                    {
+                        return "Usage: open <id>";
+                    }
+                    MessageBus.Current.SendMessage(new OpenNewsEvent { MsgId = msgId });
                     return null;
                 case "tab":
                 case "tap":

@@ -111,10 +111,9 @@ namespace Xamarin.Plugin.Calendar.Controls
 
         void ShowMonth(DateTime first)
         {
-            _month = first.Month;
-            Year = first.Year;
-            OnPropertyChanged(nameof(Month));
-            OnPropertyChanged(nameof(LayoutUnitText));
+            _year = first.Year;
+            Month = first.Month;
+            OnPropertyChanged(nameof(Year));
         }
 
         void Changed(string name)

@@ -17,6 +17,7 @@ using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace Bribeto.Server
@@ -47,11 +48,11 @@ namespace Bribeto.Server
         readonly Dictionary<string, Session> _sessions = new Dictionary<string, Session>();
         readonly List<JsonObject> _messages = new List<JsonObject>();
         readonly List<JsonObject> _feedback = new List<JsonObject>();
-        readonly List<JsonObject> _entries = new List<JsonObject>();
         readonly Dictionary<long, JsonObject> _hallpasses = new Dictionary<long, JsonObject>();
         readonly Dictionary<string, byte[]> _attachments = new Dictionary<string, byte[]>();
-        DateTime _lastModified = DateTime.UtcNow.AddSeconds(-1);
+        DateTime _lastModified;
         long _nextId = 100000;
+        static WebApplication _started;
 
         public SchoolServer(string seedPath)
         {
@@ -73,6 +74,7 @@ namespace Bribeto.Server
                 msg["time"] = DateTime.UtcNow.AddDays(-(int)m["days_ago"]).ToString("o");
                 _messages.Add(msg);
             }
+            Changed();
         }
 
         /// <summary>
@@ -86,6 +88,7 @@ namespace Bribeto.Server
             var app = builder.Build();
             new SchoolServer(seedPath ?? Path.Combine(AppContext.BaseDirectory, "seed.json")).Map(app);
             await app.StartAsync();
+            _started = app;
             var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
             return new Uri(address.TrimEnd('/') + "/");
         }
@@ -94,7 +97,7 @@ namespace Bribeto.Server
         {
             var port = args.Length > 0 ? int.Parse(args[0]) : 5080;
             Console.WriteLine($"School server stand-in at {await StartAsync(port)}");
-            await Task.Delay(-1);
+            await _started.WaitForShutdownAsync();
         }
 
         void Changed()
@@ -307,43 +310,15 @@ namespace Bribeto.Server
                     return Json(new JsonObject { ["alert"] = "Thank you for your feedback!" });
                 }
             });
-            app.MapGet("/school.example/ue.json/", (HttpContext c) =>
-            {
-                lock (_lock)
-                {
-                    var u = GetSession(c).User;
-                    return Json(new JsonArray(_entries.Where(e => u != null && (long)e["user"] == u.Sid).Select(e => e.DeepClone()).ToArray()));
-                }
-            });
-            app.MapPost("/school.example/ue.json/", (HttpContext c) =>
-            {
-                var form = c.Request.ReadFormAsync().Result;
-                lock (_lock)
-                {
-                    var u = GetSession(c).User;
-                    if (u == null)
-                    {
-                        return Json(new JsonObject { ["alert"] = "Please sign in." });
-                    }
-                    var entry = new JsonObject { ["sid"] = ++_nextId, ["user"] = u.Sid };
-                    foreach (var key in new[] { "created", "start", "name", "comment", "subcls" })
-                    {
-                        entry[key] = (string)form[key];
-                    }
-                    _entries.Add(entry);
-                    return Json(new JsonObject { ["id"] = (long)entry["sid"] });
-                }
-            });
-
             // portal.example
-            app.MapGet("/portal.example/api/u/login", (string email) =>
+            app.MapGet("/portal.example/api/u/login", (string email, string xsso) =>
             {
                 lock (_lock)
                 {
                     var u = _users.FirstOrDefault(o => o.Email.Equals(email ?? "", StringComparison.OrdinalIgnoreCase));
                     return Json(u == null
                         ? new JsonObject { ["action"] = "signup", ["detail"] = "" }
-                        : new JsonObject { ["action"] = u.Signin, ["detail"] = u.FirstName });
+                        : new JsonObject { ["action"] = xsso == "1" ? "pwd" : u.Signin, ["detail"] = u.FirstName });
                 }
             });
             app.MapGet("/portal.example/i", (string tag) =>
@@ -486,6 +461,19 @@ namespace Bribeto.Server
                     };
                     _hallpasses[(long)pass["id"]] = pass;
                     return Json(new JsonObject { ["expires"] = (string)pass["expires"], ["params"] = $"id={pass["id"]}&dest={WebUtility.UrlEncode((string)form["dest"])}" });
+                }
+            });
+            app.MapGet("/app.example/user/hallpass/", (long id, string dest) =>
+            {
+                lock (_lock)
+                {
+                    _hallpasses.TryGetValue(id, out var pass);
+                    var status = pass == null || !(bool)pass["active"] ? "Ended"
+                        : DateTimeOffset.Parse((string)pass["expires"]) > DateTimeOffset.UtcNow ? "Active" : "Expired";
+                    var passId = status == "Active" ? id.ToString() : "";
+                    var html = $"<html><head><script>function get_hallpass_id() {{ return \"{passId}\"; }}</script></head>"
+                        + $"<body><h1>Hall Pass: {WebUtility.HtmlEncode((string)pass?["dest"] ?? dest)}</h1><p>{status}</p></body></html>";
+                    return Results.Content(html, "text/html");
                 }
             });
             app.MapPost("/app.example/api/hallpass/{id}", (HttpContext c, long id) =>

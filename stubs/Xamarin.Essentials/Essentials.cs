@@ -36,19 +36,22 @@ namespace Xamarin.Essentials
 
         static string FilePath => Path.Combine(FileSystem.AppDataDirectory, "preferences.json");
 
-        static Dictionary<string, string> Load()
+        /// <summary>
+        /// The preferences file, or the file of the named shared preferences.
+        /// </summary>
+        static Dictionary<string, string> Load(string sharedName = null)
         {
-            var path = FilePath;
+            var path = sharedName == null ? FilePath : Path.Combine(FileSystem.AppDataDirectory, sharedName + ".json");
             return File.Exists(path)
                 ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path)) ?? new Dictionary<string, string>()
                 : new Dictionary<string, string>();
         }
 
-        static T GetValue<T>(string key, T defaultValue, Func<string, T> parse)
+        static T GetValue<T>(string key, T defaultValue, Func<string, T> parse, string sharedName = null)
         {
             lock (_lock)
             {
-                return Load().TryGetValue(key, out var s) && s != null ? parse(s) : defaultValue;
+                return Load(sharedName).TryGetValue(key, out var s) && s != null ? parse(s) : defaultValue;
             }
         }
 
@@ -63,6 +66,7 @@ namespace Xamarin.Essentials
         }
 
         public static string Get(string key, string defaultValue) => GetValue(key, defaultValue, s => s);
+        public static string Get(string key, string defaultValue, string sharedName) => GetValue(key, defaultValue, s => s, sharedName);
         public static bool Get(string key, bool defaultValue) => GetValue(key, defaultValue, bool.Parse);
         public static int Get(string key, int defaultValue) => GetValue(key, defaultValue, s => int.Parse(s, CultureInfo.InvariantCulture));
         public static long Get(string key, long defaultValue) => GetValue(key, defaultValue, s => long.Parse(s, CultureInfo.InvariantCulture));
@@ -182,6 +186,7 @@ namespace Xamarin.Essentials
 
     public static class AppInfo
     {
+        public static string PackageName => "com.example.schoolapp";
         public static void ShowSettingsUI() => Console.WriteLine("[device] settings app opens this app's settings");
     }
 

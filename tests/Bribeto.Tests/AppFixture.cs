@@ -76,7 +76,8 @@ namespace Bribeto.Tests
         public void OnMain(Action action) => OnMain(() => { action(); return 0; });
 
         /// <summary>
-        /// Back to the Home tab with every tab at its first page and no dialog open.
+        /// Back to the Home tab with every tab at its first page and no dialog open (leaving an
+        /// active hall pass asks first).
         /// </summary>
         public void Home()
         {
@@ -95,6 +96,7 @@ namespace Bribeto.Tests
                 {
                     OnMain(() =>
                     {
+                        Screen.DismissDialogs();
                         Shell.Current.CurrentItem = tab;
                         _ = Shell.Current.GoToAsync("..");
                     });

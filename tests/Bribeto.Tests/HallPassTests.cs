@@ -1,8 +1,5 @@
 using System;
-using System.Linq;
-using System.Threading.Tasks;
 using Bribeto.Shared;
-using Xamarin.Forms;
 using Xunit;
 
 namespace Bribeto.Tests
@@ -49,16 +46,13 @@ namespace Bribeto.Tests
             _app.Do("tap hallpass.png");
             _app.Do("pick Choose Destination = Nurse");
             _app.Do("tap Submit");
-            var id = Xamarin.Essentials.Preferences.Get(HallPassViewModel.PREFS_HALLPASS_PARAMS, "").Split('&')[0].Substring(3);
-            _app.OnMain(() =>
-            {
-                var web = ((ContentPage)Shell.Current.CurrentPage).Content.LogicalChildren.OfType<WebView>().First();
-                ((IWebViewController)web).EvaluateJavaScriptRequested += script => Task.FromResult(script == "get_hallpass_id();" ? id : null);
-            });
             Assert.Contains("ALERT Hall Pass: End this Hall Pass?", _app.Do("tap End"));
             var screen = _app.Do("answer Yes");
             Assert.Contains("Choose Destination", screen);
             Assert.DoesNotContain("TOAST", screen);
+
+            _app.OnMain(() => HallPassViewModel.CheckIfUnexpired(null));
+            Assert.DoesNotContain("ALERT", _app.Do("tap End"));
         }
     }
 }

@@ -1,8 +1,6 @@
 using System.IO;
 using System.Linq;
 using Bribeto.Shared;
-using Bribeto.Shared.Events;
-using ReactiveUI;
 using Xamarin.Forms;
 using Xunit;
 
@@ -70,16 +68,25 @@ namespace Bribeto.Tests
         }
 
         [Fact]
+        public void CancelOnTheAddSheetOpensNothing()
+        {
+            _app.SignIn("staff@school.example", "teacher123");
+            _app.Do("tab Messages");
+            _app.Do("tap Add");
+            var screen = _app.Do("answer Cancel");
+            Assert.Contains("[Add]", screen);
+            Assert.DoesNotContain("web page", screen);
+        }
+
+        [Fact]
         public void APushShowsAToastReloadsAndOpensMessages()
         {
-            _app.OnMain(() => MessageBus.Current.SendMessage(new PushEvent("[Office] Early dismissal today")));
-            var shown = _app.Show();
+            var shown = _app.Do("push 0 Office = Early dismissal today");
             Assert.Contains("Tabs: Home | [Messages]", shown);
             Assert.Contains("TOAST Office: Early dismissal today", shown);
 
             _app.Home();
-            _app.OnMain(() => MessageBus.Current.SendMessage(new OpenNewsEvent { MsgId = 9002 }));
-            shown = _app.Show();
+            shown = _app.Do("open 9002");
             Assert.Contains("== Message ==", shown);
             Assert.Contains("web page https://school.example/news/newsletter", shown);
 

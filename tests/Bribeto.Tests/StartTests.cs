@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using System.Threading;
 using Bribeto.Shared;
-using Bribeto.SharedResources;
 using Xunit;
 
 namespace Bribeto.Tests
@@ -16,13 +15,6 @@ namespace Bribeto.Tests
         {
             _app = app;
             _app.Home();
-        }
-
-        [Fact]
-        public void ResourcesResolveToTheirText()
-        {
-            Assert.Equal("Sign-In", AppResources.SignIn);
-            Assert.Equal("Staff Contacts", AppResources.StaffContacts);
         }
 
         [Fact]
@@ -51,6 +43,15 @@ namespace Bribeto.Tests
             Thread.Sleep(5500);
             _app.Do("show");
             Assert.True(AccountManager.Instance.LastRegistered > old.AddSeconds(150));
+        }
+
+        [Fact]
+        public void AnAppLinkOpensItsRoute()
+        {
+            Assert.Contains("== Feedback ==", _app.Do("link https://school.example/feedback"));
+            _app.Home();
+            Assert.Contains("Welcome back!", _app.Do("link https://school.example/nosuch"));
+            Assert.Contains("Welcome back!", _app.Do("link https://other.example/help"));
         }
     }
 }

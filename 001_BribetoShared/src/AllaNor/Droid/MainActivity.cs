@@ -204,6 +204,9 @@ namespace AllaNor.Droid
             // through OnNewIntent.
             app.LaunchMsgId = HandleIntentParams(this.Intent);
             LoadApplication(app);
+            // Each toast of the shared app is shown as an Android toast.
+            Xamarin.Forms.MessagingCenter.Subscribe<Toaster>(this, Toaster.ToastSignalName, toaster =>
+                Toast.MakeText(this, toaster.Title + ": " + toaster.Description, ToastLength.Long).Show());
 
 
             IsPlayServicesAvailable();

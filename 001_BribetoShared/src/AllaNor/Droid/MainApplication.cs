@@ -1,12 +1,15 @@
 using System;
 
 using Android.App;
+using Android.Gms.Gcm;
 using Android.OS;
 
 using Firebase;
 using Firebase.Analytics;
 using Firebase.Crashlytics;
 using AllaNorX.Resources.Droid;
+
+[assembly: UsesPermission(Android.Manifest.Permission.ReceiveBootCompleted)]
 
 namespace AllaNor.Droid
 {
@@ -44,6 +47,16 @@ namespace AllaNor.Droid
             // Registered after Firebase setup, so the current-activity tracking starts only once
             // that setup has run or failed.
             RegisterActivityLifecycleCallbacks(this);
+
+            // The background fetch: BackgroundService calls App.PerformFetch() every
+            // BACKGROUND_FETCH_INTERVAL seconds, also after a reboot.
+            GcmNetworkManager.GetInstance(this).Schedule(new PeriodicTask.Builder()
+                .SetService(Java.Lang.Class.FromType(typeof(BackgroundService)))
+                .SetTag("PerformFetch")
+                .SetPeriod(Bribeto.Shared.Config.BACKGROUND_FETCH_INTERVAL)
+                .SetPersisted(true)
+                .SetUpdateCurrent(true)
+                .Build());
         }
 
         public override void OnTerminate()
