@@ -404,9 +404,8 @@ namespace Bribeto.Shared {
 
         protected async Task UnsubscribeFacilities(List<long> flistRm) {
             using (await App.DbLock.LockAsync()) {
-                // The inner async lambda is not awaited by the outer await: the deletions can
-                // still be running after the lock is released and this method returns; a query or
-                // delete failure is swallowed.
+                // Unwrap makes the outer await wait for the inner async lambda, so the deletions
+                // finish inside the lock; a query or delete failure is swallowed.
                 await App.DbConnection.Table<FacilityModel>().Where(i => flistRm.Contains(i.Id)).ToListAsync().ContinueWith(async (task) => {
                     try {
                         if (!task.IsFaulted) {
@@ -416,7 +415,7 @@ namespace Bribeto.Shared {
                         }
                     } catch (Exception) {
                     }
-                }).ConfigureAwait(false);
+                }).Unwrap().ConfigureAwait(false);
             }
         }
 

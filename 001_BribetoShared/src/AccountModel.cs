@@ -330,6 +330,8 @@ namespace Bribeto.Shared
             NotifyEmail = NotifyEmailObj.NO;
             HomeworkSound = true;
             NotifyPhone = NotifyPhoneObj.NO;
+            Custom1 = "";
+            LogoutUrl = "";
             // Email is set last so its change notices see the other fields already reset.
             Email = "";
         }

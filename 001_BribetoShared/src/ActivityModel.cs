@@ -192,8 +192,8 @@ namespace Bribeto.Shared
             get
             {
                 // Clickable only when there is a description that differs from the name, or a
-                // location; a null Description or Location counts as non-empty here.
-                return (Description != "" && Description != Name) || Location != "";
+                // location; a null Description or Location counts as empty.
+                return (!String.IsNullOrEmpty(Description) && Description != Name) || !String.IsNullOrEmpty(Location);
             }
         }
         [Ignore]

@@ -46,6 +46,7 @@ namespace Bribeto.Shared
             catch (Exception e)
             {
                 Console.WriteLine($"{nameof(ActivityViewModel)}.LoadItems {e.GetBaseException().Message}");
+                IsBusy = false;
             }
         }
 

@@ -38,7 +38,7 @@ namespace Bribeto.Shared
         public int IsAdmin { get; set; }
 
         /// <summary>
-        /// Must not be null: the FacilityModel constructor iterates it without a check.
+        /// Null when the server sends no links; the FacilityModel constructor then makes no links.
         /// </summary>
         [JsonProperty("links")]
         public List<LinkDTO> Links { get; set; }
@@ -90,7 +90,7 @@ namespace Bribeto.Shared
             this.Subscribed = item.Subscribed;
             this.IsBusy = false;
             this._links = new List<FacilityInfoItem>();
-            foreach (LinkDTO link in item.Links)
+            foreach (LinkDTO link in item.Links ?? new List<LinkDTO>())
             {
                 this._links.Add(new FacilityInfoItem(link, item.Id));
             }

@@ -27,6 +27,7 @@ namespace Bribeto.Shared
 
 		protected Xamarin.Forms.DataTemplate cell;
 		protected bool _loadNewsInvoked;
+		IDisposable _subscribedRefreshed;
 
 		protected CommandListView listView;
 		protected virtual bool HasNews()
@@ -48,7 +49,17 @@ namespace Bribeto.Shared
 				Facility = facility;
 			}
 			Content = BuildUI();
-			MessageBus.Current.Listen<SubscribedRefreshedEvent>().Subscribe(SubscribedRefreshedEventHandler);
+			_subscribedRefreshed = MessageBus.Current.Listen<SubscribedRefreshedEvent>().Subscribe(SubscribedRefreshedEventHandler);
+		}
+
+		/// <summary>
+		/// A page taken off its navigation stack stops reloading its links on each refresh.
+		/// </summary>
+		protected override void OnParentSet()
+		{
+			base.OnParentSet();
+			if (Parent == null)
+				_subscribedRefreshed?.Dispose();
 		}
 
         /// <summary>

@@ -170,7 +170,7 @@ namespace Bribeto.Shared
                 }
             }
 
-            page = pages[id];
+            pages.TryGetValue(id, out page);
             if (page == null)
                 return;
 

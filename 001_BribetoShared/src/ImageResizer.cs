@@ -38,6 +38,8 @@ namespace Bribeto.Shared
             using (MemoryStream ms = new MemoryStream())
             {
                 resized.Compress(Bitmap.CompressFormat.Jpeg, 90, ms);
+                originalImage.Recycle();
+                resized.Recycle();
                 return ms.ToArray();
             }
         }

@@ -94,8 +94,6 @@ namespace Bribeto.Shared
         // Return type is a task so that this gets done Async
         protected async Task DoLoadItemsImpl()
         {
-            // IsBusy is reset only on success; if GetData throws, IsBusy stays true after the
-            // exception is logged.
             try
             {
                 Console.WriteLine("NewsViewModel.DoLoadItemsImpl");
@@ -106,6 +104,7 @@ namespace Bribeto.Shared
             catch (Exception e)
             {
                 Console.WriteLine ("NewsViewModel.LoadItems " + e.GetBaseException().Message);
+                IsBusy = false;
             }
         }
         public void UserChangeEventHandler(object sender)

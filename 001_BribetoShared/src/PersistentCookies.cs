@@ -42,7 +42,8 @@ namespace Bribeto.Shared
         /// <returns>The base URL.</returns>
         protected static string GetBaseUrl(string url)
         {
-            url = url.Substring(0, url.IndexOf("/", 8) + 1); // strip out extra crap after the domain
+            int slash = url.IndexOf("/", 8);
+            url = slash < 0 ? url + "/" : url.Substring(0, slash + 1); // strip out extra crap after the domain
             return url;
         }
 

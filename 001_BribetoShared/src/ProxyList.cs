@@ -98,8 +98,8 @@ namespace Bribeto.Shared
 			{
 			    if (targetList == null) return 0;
 
-			    // Only List<T> targets report a count; any other sequence gives 0.
-			    if (!(targetList is List<T> list)) return 0;
+			    // Other sequences than List<T> are counted by enumerating them.
+			    if (!(targetList is List<T> list)) return targetList.Count();
 
 			    return list.Count;
 			}

@@ -53,6 +53,7 @@ namespace Bribeto.Shared
             ShowUI();
 
             // Set the values of our account type - not bound!
+            _notifyPhoneInitialValue = AccountManager.Instance.Account.NotifyPhone;
             Account.CopyAll2<AppRegisterResponseModel>(AccountManager.Instance.Account);
         }
 
@@ -123,8 +124,8 @@ namespace Bribeto.Shared
         protected void BuildUI()
         {
             var acct = Account;
-            // Captured once, when the view is built, and never refreshed; the SMS check below
-            // compares against this value for the lifetime of the page.
+            // Taken again from the real account on each appearance; the SMS check below compares
+            // against this value.
             _notifyPhoneInitialValue = Account.NotifyPhone;
 
             EntryCell _emailEntry = new EntryCell
@@ -193,7 +194,7 @@ namespace Bribeto.Shared
             phonePicker.SetBinding(VisualElement.IsEnabledProperty, "IsSignedIn", BindingMode.OneWay);
             // The picker title is set after the bindings and is what the platform shows on the
             // picker dialog.
-            phonePicker.Title = "hello";
+            phonePicker.Title = "SMS Text Options";
             _phonePickerCell = new PickerCell
             {
                 Picker = phonePicker
@@ -201,9 +202,9 @@ namespace Bribeto.Shared
 
             phonePicker.SelectedIndexChanged += (sender, e) => {
                 // Any phone channel above "0" that differs from the captured value is reverted on
-                // a phone device. CompareTo is an ordinal-culture string compare, so "10" sorts
-                // below "2". Throws if NotifyPhone is null.
-                if (Account.NotifyPhone.CompareTo("0") > 0 && Account.NotifyPhone.CompareTo(_notifyPhoneInitialValue) != 0 && Xamarin.Essentials.DeviceInfo.Idiom == DeviceIdiom.Phone)
+                // a phone device. Compare is a culture string compare, so "10" sorts below "2"; a
+                // null NotifyPhone sorts first.
+                if (string.Compare(Account.NotifyPhone, "0") > 0 && string.Compare(Account.NotifyPhone, _notifyPhoneInitialValue) != 0 && Xamarin.Essentials.DeviceInfo.Idiom == DeviceIdiom.Phone)
                 {
                     App.RootPage.DisplayAlert("SMS Text Notifications", "SMS text messages are only intended for users who do not have an iPhone or Android phone.", "OK");
                     // Resetting the bound property pushes the old value back into the picker

@@ -95,8 +95,10 @@ namespace Bribeto.Shared
 					else if (item.ImageSource.Contains("google")) { option = "google"; }
 
 					ShowBusyMessage();
-					await vm.SignIn(option);
+					var error = await vm.SignIn(option);
 					ShowBusyMessage(false);
+					if (error != "")
+						await DisplayAlert(SharedResources.AppResources.SignIn, error, "OK");
 				}
 			};
 		}
@@ -112,8 +114,10 @@ namespace Bribeto.Shared
 				else if (item.ImageSource.Contains("google")) { option = "google"; }
 
 				ShowBusyMessage();
-				await vm.SignIn(option);
+				var error = await vm.SignIn(option);
 				ShowBusyMessage(false);
+				if (error != "")
+					await DisplayAlert(SharedResources.AppResources.SignIn, error, "OK");
 			}
 		}
 	}

@@ -80,9 +80,9 @@ namespace Bribeto.Shared
 				throw new SignInException("Google Sign In is not available in this app version.");
 			googleService.Login(OnLoginComplete, loginHint);
 
-			// The result of the 5 minute wait is ignored. On timeout the previous response, or
-			// null, is used.
-			await _syncLoginCallback.WaitAsync(300000); // 5 min
+			// No answer within 5 minutes fails the sign-in.
+			if (!await _syncLoginCallback.WaitAsync(300000)) // 5 min
+				throw new SignInException("Sign In timed out.");
 
 		    // An empty AuthCode means cancelled or failed. A null response skips this check and
 		    // returns null.

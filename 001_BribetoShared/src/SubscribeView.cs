@@ -15,6 +15,7 @@ namespace Bribeto.Shared
 	public class SubscribeView : BaseView
 	{
 		protected SearchBar SearchBar;
+		IDisposable _subscribeFail;
 
 
 
@@ -56,7 +57,7 @@ namespace Bribeto.Shared
 			BindingContext = ViewModel;
 
 			Title = "Subscribe";
-			MessageBus.Current.Listen<SubscribeFailEvent>().Subscribe(SubscribeFailEventHandler);
+			_subscribeFail = MessageBus.Current.Listen<SubscribeFailEvent>().Subscribe(SubscribeFailEventHandler);
 
 			var vstack = new StackLayout();
 
@@ -125,6 +126,16 @@ namespace Bribeto.Shared
 			Content = vstack;
 
 		}
+		/// <summary>
+		/// A page taken off its navigation stack no longer closes itself on a failed subscribe.
+		/// </summary>
+		protected override void OnParentSet()
+		{
+			base.OnParentSet();
+			if (Parent == null)
+				_subscribeFail?.Dispose();
+		}
+
 		/// <summary>
 		/// OnFinished runs whenever the page leaves the screen, including when it is popped by a
 		/// failed subscribe.

@@ -47,12 +47,12 @@ namespace Bribeto.Shared
 
             AppRefreshCommand = ReactiveCommand.Create(async () =>
             {
+                // A tap while IsBusy is set returns without refreshing.
+                if (IsBusy)
+                    return;
+
                 try
                 {
-                    // A tap while IsBusy is set returns without refreshing.
-                    if (IsBusy)
-                        return;
-
                     IsBusy = true;
                     Toaster tmp = new Toaster();
                     tmp.Notify("Demo School", "Checking for app updates...", TimeSpan.FromSeconds(2));

@@ -97,7 +97,7 @@ namespace Bribeto.Shared
 
         protected string ConvertToServerDateTimeString(DateTime dt) {
             // Example: 2019-11-18T22:01:34.000Z
-            return dt.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fff'Z'");
+            return dt.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fff'Z'", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public async Task<long?> SaveToServer(UserEntryModel entry)

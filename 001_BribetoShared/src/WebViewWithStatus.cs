@@ -65,9 +65,8 @@ namespace Bribeto.Shared
                 {
                     // Docs specify a mailto URI should be treated as a URI to the system email app, not in-app web browser
                     var addrs = new System.Collections.Generic.List<string>();
-                    // Everything after "mailto:" is taken as one recipient, so any query part
-                    // stays in the address.
-                    addrs.Add(url.Substring("mailto:".Length));
+                    // Everything after "mailto:" up to a query part is taken as one recipient.
+                    addrs.Add(Uri.UnescapeDataString(url.Substring("mailto:".Length).Split('?')[0]));
                     TaskUtilities.FireAndForgetSafeAsync(Email.ComposeAsync(new EmailMessage
                     {
                         To = addrs,
@@ -188,10 +187,11 @@ namespace Bribeto.Shared
                 var ssi = new SocialSigninService();
                 ssi.SignInAgain().ContinueWith((task) => {
                     // IsCompleted is also true for faulted tasks, so the dashboard reloads even if
-                    // sign-in failed. The continuation may run off the UI thread.
+                    // sign-in failed. The continuation may run off the UI thread, so the source is
+                    // set on the main thread.
                     if (task.IsCompleted) {
                         // reload dashboard with new sessions
-                        this.Source = new UrlWebViewSource { Url = @"https://club.example/dashboard/?in_app" };
+                        Device.BeginInvokeOnMainThread(() => this.Source = new UrlWebViewSource { Url = @"https://club.example/dashboard/?in_app" });
                     }
                 });
             }

@@ -82,6 +82,24 @@ namespace Bribeto.Tests
         }
 
         [Fact]
+        public void SettingsShowTheSmsChoiceTheAccountHas()
+        {
+            _app.SignIn("parent@home.example", "parent123");
+            _app.OnMain(() => AccountManager.Instance.Account.NotifyPhone = NotifyPhoneObj.YES);
+            try
+            {
+                _app.Do("tap Sam Lee");
+                var screen = _app.Do("tap View / Change Settings");
+                Assert.DoesNotContain("ALERT SMS Text Notifications", screen);
+                Assert.Contains("SMS Text Options: SMS: Yes", screen);
+            }
+            finally
+            {
+                _app.OnMain(() => AccountManager.Instance.Account.NotifyPhone = NotifyPhoneObj.NO);
+            }
+        }
+
+        [Fact]
         public void SignOutResetsTheAccount()
         {
             _app.SignIn("parent@home.example", "parent123");

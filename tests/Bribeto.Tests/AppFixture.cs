@@ -76,6 +76,25 @@ namespace Bribeto.Tests
         public void OnMain(Action action) => OnMain(() => { action(); return 0; });
 
         /// <summary>
+        /// Runs the action and returns what the app printed meanwhile.
+        /// </summary>
+        public static string Printed(Action action)
+        {
+            var printed = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(printed);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return printed.ToString();
+        }
+
+        /// <summary>
         /// Back to the Home tab with every tab at its first page and no dialog open (leaving an
         /// active hall pass asks first).
         /// </summary>

@@ -40,9 +40,14 @@ namespace Bribeto.Tests
         {
             _app.Do("tab Groups");
             _app.Do("tap subscribe");
-            var screen = _app.Do("toggle Soccer Team");
+            _app.Do("back");
+            _app.Do("tap subscribe");
+            var screen = "";
+            var printed = AppFixture.Printed(() => screen = _app.Do("toggle Soccer Team"));
             Assert.Contains("ALERT Subscribe/Unsubscribe: This group is not open to new followers.", screen);
             Assert.False(Stored(5001));
+            // Only the open page closes itself, not the one closed before.
+            Assert.Single(printed.Split('\n'), line => line.Contains("SubscribeFailEventHandler"));
         }
 
         [Fact]

@@ -33,6 +33,16 @@ namespace Bribeto.Tests
             Assert.Contains("TOAST Demo School: Checking for app updates...", screen);
             Assert.True(AccountManager.Instance.LastRegistered > before);
             Assert.Contains("School Website", _app.Show());
+
+            // A second pull while the first still runs leaves the spinner on.
+            var busy = _app.OnMain(() =>
+            {
+                var refresh = (System.Windows.Input.ICommand)((SubscribedViewModel)Shell.Current.CurrentPage.BindingContext).AppRefreshCommand;
+                refresh.Execute(null);
+                refresh.Execute(null);
+                return ((SubscribedViewModel)Shell.Current.CurrentPage.BindingContext).IsBusy;
+            });
+            Assert.True(busy);
         }
 
         [Fact]
@@ -55,6 +65,8 @@ namespace Bribeto.Tests
             Assert.IsType<WebViewModalPage>(Open("https://school.example/x#apzr=i", out modal));
             Assert.True(modal);
             Assert.Null(Open("mailto:office@school.example", out _));
+            var printed = AppFixture.Printed(() => Assert.Null(Open("mailto:office@school.example?subject=Bus%20times", out _)));
+            Assert.Contains("a message to office@school.example" + Environment.NewLine, printed);
             Assert.Null(Open("tel:555 0100", out _));
             Assert.Null(Open("internal:help", out _));
 

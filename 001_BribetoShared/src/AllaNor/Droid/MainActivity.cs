@@ -53,6 +53,7 @@ namespace AllaNor.Droid
 		internal static readonly string CHANNEL_NOTIFYSOUND_ID = "chan_notifysound";
 
 		protected Timer deviceTokenTimer;
+		protected IDisposable pushRegistrationSubscription;
 
 		protected static int CompileTimeConfigCheck_GCM_ID()
 		{
@@ -180,7 +181,7 @@ namespace AllaNor.Droid
             SplashScreen.InstallSplashScreen(this);
 
             // Subscribed before the app loads so a token event sent during startup is not missed.
-            MessageBus.Current.Listen<PushNotificationRegistrationEvent>().Subscribe(PushNotificationRegistrationEventHandler);
+            pushRegistrationSubscription = MessageBus.Current.Listen<PushNotificationRegistrationEvent>().Subscribe(PushNotificationRegistrationEventHandler);
 
 
             TabLayoutResource = Resource.Layout.Tabbar;
@@ -327,6 +328,15 @@ namespace AllaNor.Droid
             {
             }
 
+        }
+
+        // A recreated activity subscribes again in OnCreate, so this one lets go of its
+        // subscriptions.
+        protected override void OnDestroy()
+        {
+            pushRegistrationSubscription?.Dispose();
+            Xamarin.Forms.MessagingCenter.Unsubscribe<Toaster>(this, Toaster.ToastSignalName);
+            base.OnDestroy();
         }
 
         protected override void OnPause()

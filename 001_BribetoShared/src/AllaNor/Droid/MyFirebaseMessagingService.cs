@@ -105,7 +105,7 @@ namespace AllaNor.Droid
             }
             // Request code 0 is always the same, so each new notification's pending intent stands
             // in for the older one and older notifications open with the newest extras.
-            PendingIntentFlags flags = PendingIntentFlags.OneShot;
+            PendingIntentFlags flags = PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent;
             if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
             {
                 // Android 12 (API 31) and later require a mutability flag on pending intents.

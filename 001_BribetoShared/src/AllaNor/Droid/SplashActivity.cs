@@ -35,7 +35,7 @@ namespace AllaNor.Droid
 
         public override IBinder OnBind(Intent intent)
         {
-            binder = new BackgroundServiceBinder(this);
+            binder = base.OnBind(intent);
             return binder;
         }
 
@@ -51,7 +51,7 @@ namespace AllaNor.Droid
                     {
                         Console.WriteLine("PerformFetch: {0}", task.Exception.GetBaseException());
                     }
-                });
+                }).Wait();
             }
             catch (Exception exception)
             {

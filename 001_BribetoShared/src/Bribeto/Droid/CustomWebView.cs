@@ -30,15 +30,15 @@ namespace Bribeto.Droid
         {
             AlertDialog.Builder alert = new AlertDialog.Builder(view.Context);
             alert.SetTitle("Website Security Alert");
-            alert.SetMessage("The identity of this webpage cannot be verified.\nIt may just be that the website is not compatible with older Android devices.\nYou may ignore this warning if you understand the risks.");
+            alert.SetMessage("The identity of this webpage cannot be verified.\nIt may just be that the website is not compatible with older Android devices.");
             alert.SetPositiveButton("Cancel", (senderAlert, args) =>
             {
                 handler.Cancel();
                 FirebaseAnalytics.GetInstance(Plugin.CurrentActivity.CrossCurrentActivity.Current.AppContext).LogEvent ("ftx_DroidWebViewSslErrorCancel", null);
             });
-            alert.SetNegativeButton("Ignore Warning", (senderAlert, args) =>
+            alert.SetNegativeButton("Close", (senderAlert, args) =>
             {
-                handler.Proceed();
+                handler.Cancel();
                 FirebaseAnalytics.GetInstance(Plugin.CurrentActivity.CrossCurrentActivity.Current.AppContext).LogEvent ("ftx_DroidWebViewSslErrorProceed", null);
             });
 
