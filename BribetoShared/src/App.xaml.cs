@@ -1,556 +1,360 @@
 using System;
-using System.IO;
-using System.Collections.Generic;
-using System.ComponentModel;
-using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Runtime.CompilerServices;
-using Xamarin.Essentials;
+using System.Threading.Tasks;
+using ReactiveUI;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration;
-using System.Reactive.Concurrency;
-using System.Reactive.Subjects;
-using System.Reactive.Linq;
-using Plugin.Share;
-using Plugin.Share.Abstractions;
-using Bribeto.SharedResources;
+using Bribeto.Shared.Events;
+using System.Reactive;
+using System.Threading;
+using System.Globalization;
+using System.Timers;
+using System.Text.RegularExpressions;
+using SQLite;
+using Newtonsoft.Json;
+using System.Linq;
+using System.Text;
 
 namespace Bribeto.Shared
 {
-    public class FeedbackView : BaseView
-    {
-        readonly StackLayout stack;
-        readonly Label InstructionsLabel;
-        readonly Entry EmailEntry;
-        readonly Label MessageLabel;
-        readonly Editor MessageEntry;
-        protected Button _btnSubmit;
-
-        public FeedbackView()
-        {
-            stack = new StackLayout
-            {
-                Orientation = StackOrientation.Vertical,
-                Padding = new Thickness(8, 8, 8, 8),
-            };
-
-            // Set some content
-            InstructionsLabel = new Label
-            {
-                Text = string.Format("To contact your {0}, please see the {1} screen. This form is for comments or questions regarding this app only. We'd love to hear your feedback!", "school", "Home"),
-                TextColor = Color.Gray,
-                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
-                HorizontalOptions = LayoutOptions.Center,
-            };
-            EmailEntry = new Entry
-            {
-                Placeholder = "Your email",
-                Keyboard = Keyboard.Email,
-                HorizontalOptions = LayoutOptions.FillAndExpand,
-            };
-            MessageLabel = new Label
-            {
-                Text = "Message:",
-                TextColor = Color.Gray,
-                FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label)),
-            };
-            MessageEntry = new Editor
-            {
-                Keyboard = Keyboard.Create(KeyboardFlags.CapitalizeSentence | KeyboardFlags.Spellcheck | KeyboardFlags.Suggestions),
-                HorizontalOptions = LayoutOptions.FillAndExpand,
-                VerticalOptions = LayoutOptions.FillAndExpand,
-            };
-
-            this.BindingContext = new HelpViewModel();
-
-            this.Title = AppResources.Feedback;
-            this.IconImageSource = "help.png";
-
-            // Build the page.
-            stack.Children.Add(InstructionsLabel);
-
-            var stackDetails = new StackLayout
-            {
-                Orientation = StackOrientation.Horizontal,
-                Padding = new Thickness(8, 8, 8, 8),
-            };
-
-            stackDetails.Children.Add(EmailEntry);
-
-            _btnSubmit = new Button
-            {
-                Text = "Send",
-                HorizontalOptions = LayoutOptions.Center,
-
-            };
-            AutomationProperties.SetIsInAccessibleTree(_btnSubmit, true);
-            AutomationProperties.SetName(_btnSubmit, "Send");
-            AutomationProperties.SetHelpText(_btnSubmit, "Tap to send your message.");
-
-            _btnSubmit.Clicked += (sender, args) =>
-            {
-                SendFeedback();
-            };
-
-            stackDetails.Children.Add(_btnSubmit);
-            stack.Children.Add(stackDetails);
-
-            stack.Children.Add(MessageLabel);
-
-            var stackMessage = new StackLayout
-            {
-                Padding = new Thickness(1, 1, 1, 1),
-                BackgroundColor = Color.FromHex("DDDDDD"),
-                VerticalOptions = LayoutOptions.FillAndExpand,
-            };
-            stackMessage.Children.Add(MessageEntry);
-            stack.Children.Add(stackMessage);
-
-            base.Content = stack;
-        }
-
-        protected override void OnAppearing()
-        { 
-            // Signed-in accounts with a Sid get their stored email shown read-only. Otherwise the
-            // field is cleared and made editable each time the page appears.
-            if (AccountManager.Instance.Account != null)
-            {
-                if (AccountManager.Instance.Account.Sid != null)
-                {
-                    EmailEntry.Text = AccountManager.Instance.Account.Email;
-                    EmailEntry.IsEnabled = false;
-                    return;
-                }
-            }
-            EmailEntry.Text = "";
-            EmailEntry.IsEnabled = true;
-        }
-
-        protected virtual bool Validate() {
-            bool result = true;
-            // Resetting colours before the checks clears the highlight from an earlier failed
-            // attempt once a field is corrected.
-            EmailEntry.BackgroundColor = Color.Default;
-            MessageEntry.BackgroundColor = Color.Default;
-            // An email passes only if it has at least 5 characters and contains "@". This is a
-            // rough shape check, not full address validation.
-            if (EmailEntry.Text == null || EmailEntry.Text.Length < 5 || !EmailEntry.Text.Contains("@"))
-            {
-                EmailEntry.BackgroundColor = Color.Yellow;
-                result = false;
-            }
-            // The message needs at least 4 characters. Failing fields are highlighted yellow, and
-            // each call resets both highlights first.
-            if (MessageEntry.Text == null || MessageEntry.Text.Length < 4)
-            {
-                MessageEntry.BackgroundColor = Color.Yellow;
-                result = false;
-            }
-            return result;
-        }
-
-        /// <summary>
-        /// async void, so errors cannot reach the caller. Every exception is caught and only
-        /// written to the console.
-        /// </summary>
-        protected async void SendFeedback()
-        {
-            try
-            {
-                // When validation fails, this returns before the button is disabled, but the
-                // finally block still runs and re-enables it.
-                if (!Validate())
-                    return;
-                // Disabled for the duration of the request to stop repeated sends; finally turns
-                // it back on whether sending succeeds or throws.
-                _btnSubmit.IsEnabled = false;
-                FeedbackItem item = new FeedbackItem { Email = EmailEntry.Text, Message = MessageEntry.Text};
-                // The result is not inspected, and the form is not cleared, so the entered text
-                // stays after sending.
-                await ((HelpViewModel)BindingContext).SendFeedback(item);
-            }
-            catch (Exception e)
-            {
-                Console.WriteLine("SendFeedback: {0}", e.GetBaseException().Message);
-            }
-            finally
-            {
-                _btnSubmit.IsEnabled = true;                
-            }
-        }
-    }
-
-    public class HelpView : BaseView
-    {
-        public HelpView()
-        {
-            this.Title = App.MakeTitle(AppResources.AppHelp);
-            this.IconImageSource = "apphelp.png";
-
-            var stack = new StackLayout
-            {
-                Orientation = StackOrientation.Vertical,
-            };
-
-            IXAppInfo appInfo = DependencyService.Get<IXAppInfo>();
-
-            // Set some content
-            Label label = new Label
-            {
-                Text = string.Format("v{0}({1}) | ©{2} Bribeto Solutions Inc.", appInfo.GetVersionName(), appInfo.GetVersionCode(), AppVersionData.YEAR),
-                TextColor = Color.Gray,
-                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
-                HorizontalOptions = LayoutOptions.CenterAndExpand,
-                VerticalOptions = LayoutOptions.End,
-            };
-
-            // Menus
-            List<CommandListItem> list = new List<CommandListItem>();
-            // The "What's new" entry appears only for version names starting with "5.0".
-            if(appInfo.GetVersionName().StartsWith("5.0")) {
-                list.Add(new CommandListItem
-                {
-                    Title = "What's new in 5.0?",
-                    Subtitle = "For users of previous app versions.",
-                    Url = "https://school-app.example/i/784372#apzr=nav",
-                    ImageSource = "document.png"
-                });
-            }
-            list.Add(new CommandListItem
-            {
-                Title = "FAQ",
-                Subtitle = "Frequently Asked Questions",
-                Url = "/i/faq",
-                ImageSource = "apphelp.png"
-            });
-            list.Add(new CommandListItem
-            {
-                Title = "Share This App",
-                Subtitle = "Help spread the word!",
-                Url = "/share_app",
-                ImageSource = "share.png"
-            });
-            // The "internal:" scheme marks an in-app destination rather than a web address; the
-            // other entries use absolute URLs or site-relative paths.
-            list.Add(new CommandListItem
-            {
-                Title = AppResources.Feedback,
-                Subtitle = "Tell us what you think about this App",
-                Url = "internal:feedback",
-                ImageSource = "feedback.png"
-            });
-
-            // The rating entry is added only when a rate URL is configured and not blank.
-            if (!string.IsNullOrWhiteSpace(Config.APP_RATE_URL))
-            {
-                list.Add(new CommandListItem
-                {
-                    Title = "Rate This App",
-                    Subtitle = "Review \"" + Config.NAME + "\" in Google Play",
-                    Url = Config.APP_RATE_URL ?? "",
-                    ImageSource = "rating.png"
-                });
-            }
-
-            list.Add(new CommandListItem
-            {
-                Title = "About This App",
-                Subtitle = "Developed for you by Bribeto Solutions",
-                Url = "https://school-app.example/help/about?ref=apphelp2",
-                ImageSource = "a.png"
-            });
-            list.Add(new CommandListItem
-            {
-                Title = AppResources.AppTerms,
-                Subtitle = "Use of this app is subject to these terms.",
-                Url = "https://school-app.example/help/terms?ref=apphelp#apzr=nav",
-                ImageSource = "document.png"
-            });
-            list.Add(new CommandListItem
-            {
-                Title = "Privacy Policy",
-                Subtitle = "Bribeto Solutions' Privacy Policy",
-                Url = "/i/privacy",
-                ImageSource = "document.png"
-            });
-
-            CommandListView listview = new CommandListView
-            {
-                ItemsSource = list,
-                RowHeight = (int)CommandListCell.GetRowHeight()
-            };
-
-            stack.Children.Add(listview);
-            stack.Children.Add(label);
-
-            base.Content = stack;
-        }
-    }
-
-    class InfoMenuView : BaseView
-    {
-        InfoMenuViewModel ViewModel => BindingContext as InfoMenuViewModel;
-
-        public InfoMenuView(string tag, string urlPath, string title, bool grouped = false, string match_tag = ".*")
-        {
-            BindingContext = new InfoMenuViewModel(tag, urlPath, title, match_tag);
-
-            // Define the cell style.
-            var listTemplate = new DataTemplate(typeof(CommandListCell));
-
-            var listview = new CommandListView
-            {
-                ItemTemplate = listTemplate,
-                HasUnevenRows = true,
-                RowHeight = (int)CommandListCell.GetRowHeight(),
-                IsGroupingEnabled = grouped
-            };
-            // Both branches use the same source; grouping only adds the header binding on Key and
-            // the header template.
-            if (grouped)
-            {
-                listview.ItemsSource = ViewModel.infoMenuManager;
-                listview.GroupDisplayBinding = new Binding("Key");
-                listview.GroupHeaderTemplate = new DataTemplate(typeof(ListHeaderCell));
-            }
-            else
-            {
-                listview.ItemsSource = ViewModel.infoMenuManager;
-            }
+	public partial class App : Application
+	{
+		public App()
+		{
+			Instance = this;
+			Regex.CacheSize = 30;
+			try {
+				InitializeComponent();
+			} catch( Exception ex) {
+				Console.WriteLine(ex.GetBaseException().Message);
+			}
+		}
 
 
-            var activity = new ActivityIndicator
-            {
-                Color = Config.COLOR_THEME,
-                IsEnabled = true,
-            };
-            // The spinner is both shown and run while the view model's IsBusy is true.
-            activity.SetBinding(IsVisibleProperty, "IsBusy");
-            activity.SetBinding(ActivityIndicator.IsRunningProperty, "IsBusy");
+		public const string PREFS_PUSHTOKEN = "pushtoken";
+		public const string PREFS_TOKEN_REASON = "tokenr";
+		public const string PREFS_LAST_TAB_CALENDAR = "last_tab_cal";
 
-            // And our composite layout
-            var stack = new LayoutWithStatus(0.5);
-            stack.AddFullView(listview);
-            stack.AddCentered(activity,0.5,0.5);
-            Content = stack;
-        }
-    }
+		#region Start Up
+		protected override async void OnAppLinkRequestReceived(Uri uri)
+		{
+			// Only links under this host are handled. Others are ignored before reaching the base
+			// handler.
+			if (!uri.ToString().ToLowerInvariant().StartsWith("https://school.example/", StringComparison.Ordinal))
+			{
+				return;
+			}
 
-    internal class AnyBrandStaffListView : InfoMenuView
-    {
-        /// <summary>
-        /// With a facility id, the staff list is filtered by it through the f query parameter;
-        /// otherwise the unfiltered list is requested. Results are always grouped.
-        /// </summary>
-        public AnyBrandStaffListView(ulong? facility_id): base("staff",
-                facility_id != null ? string.Format("user/staff.json?f={0}", facility_id) : "user/staff.json",
-                "Staff Contacts", grouped: true)
-        {
-        }
-    }
+			var lnk = uri.ToString().Replace("https://school.example/", string.Empty).Trim();
+			try {
+				await Shell.Current.GoToAsync(lnk);
+			} catch (Exception ex) {
+				Console.WriteLine("OnAppLinkRequestReceived: " + ex.GetBaseException().Message);
+			}
 
-    public class MsgDetailView : BaseView
-    {
-        protected MessageWebViewDelegate MessageWebViewDelegate;
-        protected LayoutWithStatus WebLayout;
+			base.OnAppLinkRequestReceived(uri);
+		}
 
-        public MsgDetailView(MsgModel item)
-        {
-            BindingContext = item;
-            this.Title = "Message";
+		protected override void OnStart()
+		{
+			InitNonUI();
 
-            var menu = new ToolbarItem()
-            {
-                IconImageSource = "share.png",
-                Text = "Share",
-                Priority = 0
-            };
-            menu.Clicked += (object sender, EventArgs args) =>
-            {
-                try
-                {
-                    var info = DependencyService.Get<IXAppInfo>();
-                    string url;
-                    // Messages without their own link are shared by a URL built from the message
-                    // id under the site's /m/ path.
-                    if (string.IsNullOrEmpty(item.Link))
-                    {
-                        url = string.Format("{0}m/{1}",
-                          "https://school-app.example/",
-                          item.Id);
-                    }
-                    else
-                    {
-                        url = item.Link;
-                    }
-                    string title = "Share News - " + item.PublishDate;
-                    string body = string.Format("{0} {1}\n{2}\n\n(Shared from the \"{3}\" app.)\n",
-                          item.PublishDate,
-                          item.Title,
-                          item.Text,
-                          Config.NAME);
-                    // Any exception from the share call is caught and shown as an alert instead of
-                    // escaping the click handler.
-                    CrossShare.Current.Share(new ShareMessage
-                    {
-                        Text = body,
-                        Title = title,
-                        Url = url
-                    }, new ShareOptions
-                    {
-                        ExcludedUIActivityTypes = new ShareUIActivityType[]
-                        {
-                        }
-                    });
-                }
-                catch (Exception ex)
-                {
-                    DisplayAlert("Share", "Unable to share (" + ex.Message + ")", "OK");
-                }
-            };
-            ToolbarItems.Add(menu);
+			// The root page of your application
+			MainPage = new AppShell();
+			// RootPage and Navigation read this field, so they are null until OnStart has run.
+			homeView = MainPage;
+		}
 
-            // The status callback may run before WebLayout is assigned, which is why SetStatus
-            // checks WebLayout for null.
-            var wv = new NestedWebView(status =>
-            {
-                SetStatus(status);
-            });
+		protected override void OnSleep()
+		{
+			try
+			{
 
-            var activity = new ActivityIndicator
-            {
-                Color = Config.COLOR_THEME,
-                IsEnabled = true,
-            };
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine("OnSleep: " + ex.GetBaseException().Message);
+			}
+		}
 
-            var name = new Label
-            {
-                Margin = new Thickness(0, 1, 0, 1),
-                LineBreakMode = LineBreakMode.NoWrap,
-                FontAttributes = FontAttributes.Bold,
-                Style = Device.Styles.SubtitleStyle,
-                BackgroundColor = Config.COLOR_BASE,
-                TextColor = Config.COLOR_TEXT_TITLEBAR,
-                Text = item.FName,
-            };
-            var date = new Label
-            {
-                Margin = new Thickness(0, 1, 0, 1),
-                LineBreakMode = LineBreakMode.NoWrap,
-                FontAttributes = FontAttributes.Bold,
-                Style = Device.Styles.SubtitleStyle,
-                TextColor = Config.COLOR_THEME,
-                Text = item.PublishDate,
-            };
+		protected override void OnResume()
+		{
+			try
+			{
+				MessageBus.Current.SendMessage(new ResumeEvent());
+				// Runs off the UI thread and is not awaited. Exceptions are caught inside, because
+				// OnResume cannot observe them.
+				Task.Run(async () =>
+				{
+					try
+					{
+						var now = DateTime.UtcNow;
+						// Registers again only if the last registration is more than 120 seconds
+						// old. For example, resuming 90 seconds after registering only refreshes
+						// messages.
+						if (AccountManager.Instance.LastRegistered < (now - TimeSpan.FromSeconds(120)))
+						{
+							// Waits 5 seconds after resume before registering.
+							await Task.Delay(5000);
+							AccountManager.ResetInitialLaunch();
+							await AccountManager.Instance.AppRegisterWithPromptToRetry(RootPage, true);
+						}
+						else
+						{
+							Console.WriteLine("Resume: skip appreg");
+							if (Instance.LaunchMsgId != null)
+							{
+								MsgManager.Instance.SafeRefresh();
+							}
+						}
+					}
+					catch (Exception ex)
+					{
+						Console.WriteLine("OnResume task: " + ex.GetBaseException().Message);
+					}
+				}).ConfigureAwait(false);
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine("OnResume: " + ex.GetBaseException().Message);
+			}
+		}
 
-            WebLayout = new LayoutWithStatus(0.5);
-            WebLayout.AddFullView(wv);
-            // So, it will be drawn on top of the webview.
-            WebLayout.Children.Add(activity);
-            WebLayout.CompleteSetup();
+		public static float FontScale = 1;
 
-            var s = new StackLayout
-            {
-                Children = { name, date, WebLayout }
-            };
-            Content = s;
+		static public string Xlate(string key)
+		{
+			return SharedResources.AppResources.ResourceManager.GetString(key) ?? key;
+		}
 
-            if (!string.IsNullOrEmpty(item.Link))
-            {
-                wv.Source = item.Link;
-                // The delegate is created only for links it recognises, so it stays null for plain
-                // links and for inline text. OnAppearing and OnDisappearing check for that null.
-                if (MessageWebViewDelegate.IsMatch(item.Link))
-                {
-                    MessageWebViewDelegate = new MessageWebViewDelegate(wv);
-                }
+		public static App Instance { get; set; }
+		public long? LaunchMsgId { get; set; }
 
-            }
-            else
-            {
-                // Without a link, the message text is HTML-encoded and wrapped in a pre block that
-                // keeps its line breaks. A null text renders as an empty page rather than
-                // throwing.
-                wv.Source = new HtmlWebViewSource { Html =
-                    string.Format("<html>\n"
-                        +"<head>\n"
-                        +"    <meta name='viewport' content='width=device-width, initial-scale=1, minimum-scale=1, user-scalable=yes'>\n"
-                        +"    <link href='//fonts.googleapis.com/css?family=Lato:400' rel='stylesheet' type='text/css' />\n"
-                        +"</head>\n"
-                        +"<body style='font-size:16px;font-family:\"Lato\",sans-serif;'>\n"
-                        + "<pre style='font-family:inherit;white-space: pre-wrap; word-break: keep-all;'>\n{0}\n</pre>\n"
-                        +"</body></html>",
-                    System.Net.WebUtility.HtmlEncode(item.Text ?? ""))
-                };
-                // Inline HTML has no load progress to report, so the status is cleared straight
-                // away.
-                SetStatus("");
-            }
-        }
+		#endregion
 
-        /// <summary>
-        /// Safe to call before the layout exists; status updates are dropped until WebLayout is
-        /// set.
-        /// </summary>
-        protected void SetStatus(String status)
-        {
-            // Can be null if the (new) webview starts loading before we have created the layout.
-            if (null != WebLayout) WebLayout.SetStatus(status);
-        }
+		#region globals
 
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-            if (MessageWebViewDelegate != null)
-            {
-                MessageWebViewDelegate.OnAppearing();
-            }
-        }
+		public readonly SemaphoreSlim DialogSemaphore = new SemaphoreSlim(1, 1);
 
-        protected override void OnDisappearing()
-        {
-            base.OnDisappearing();
-            if (MessageWebViewDelegate != null)
-            {
-                MessageWebViewDelegate.OnDisappearing();
-            }
-        }
-    }
+		static RestClient _restClient;
+		/// <summary>
+		/// Created lazily on first use. This is not thread-safe, so two threads racing here can
+		/// each create an instance.
+		/// </summary>
+		public static RestClient restClient => _restClient = _restClient ?? new RestClient();
 
-    public class MsgDataTemplateSelector : DataTemplateSelector
-    {
-        public DataTemplate MsgIconTemplate { get; set; }
-        public DataTemplate MsgImageTemplate { get; set; }
-        public DataTemplate MsgWideImageTemplate { get; set; }
-        public DataTemplate MsgTintedIconTemplate { get; set; }
+		static SQLiteAsyncConnection _dbConnection;
+		/// <summary>
+		/// Lazily gets the connection from the platform service. DbMigrate is the first caller at
+		/// start-up.
+		/// </summary>
+		public static SQLiteAsyncConnection DbConnection => _dbConnection = _dbConnection ?? DependencyService.Get<IAllaNorDB>().GetDatabaseConnection();
 
-        protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
-        {
-            // Items are cast directly, so anything bound to this selector must be a MsgModel or
-            // the cast throws.
-            var vm = (MsgModel)item;
-            if(vm.HasImage())
-            {
-                // Tablets and desktops always get the regular image template; the wide variant is
-                // only considered on phones.
-                if (Xamarin.Essentials.DeviceInfo.Idiom != DeviceIdiom.Phone)
-                    return MsgImageTemplate;
+		static AsyncLock _dbLock;
+		public static AsyncLock DbLock => _dbLock = _dbLock ?? new AsyncLock();
 
-                Attachment a;
-                a = vm.GetFirstImage();
-                // Wide layout only for images at least 400 px wide and no taller than wide. For
-                // example, 800x600 gives a ratio of 1.33 and is picked, 300x200 is too narrow, and
-                // 400x500 gives 0.8 and falls back to MsgImageTemplate. A null attachment also
-                // falls back.
-                if ((a != null) && (a.X >= 400) && (((double)a.X) / a.Y >= 1.0))
-                    return MsgWideImageTemplate;
+		static Page homeView;
+		public static Page RootPage => homeView;
+		public static INavigation Navigation => ((AppShell)RootPage).Navigation;
+		public static INavigation NavigationPage { get; set; }
 
-                return MsgImageTemplate;
-            }
-            else if (vm.Icon == "blank")
-                return MsgIconTemplate;
+		/// <summary>
+		/// Background fetch: loads the messages, so a notification badge or the next start has them.
+		/// </summary>
+		public static Task PerformFetch()
+		{
+			return MsgManager.Instance.GetData();
+		}
 
-            return MsgTintedIconTemplate;
-        }
-    }
+		public static bool UseAnimation()
+		{
+			return true;
+		}
+
+		/// <summary>
+		/// Maps known network exception texts to user messages. Any other text is returned
+		/// unchanged.
+		/// </summary>
+		public static string TranslateException(string msg)
+		{
+			if (msg.Contains("No such host is known") || msg.Contains("NameResolutionFailure"))
+			{
+				msg = "Unable to connect to the Internet.";
+			}
+			else if (msg.Contains("a disposed object"))
+			{
+				msg = "Error #DO";
+			}
+			else if (msg.Contains("A task was canceled"))
+			{
+				msg = "Unable to reach the server.";
+			}
+
+			return msg;
+		}
+
+		public static string MakeTitle(string title)
+		{
+			return $"Northview Hawks";
+		}
+
+		public static void NotImplementedAlert()
+		{
+			try {
+				var toaster = new Toaster();
+				toaster.Notify("Feature unavailable", "This will be available in an update soon.", TimeSpan.FromSeconds(2), null, false);
+			} catch (Exception ex) {}
+		}
+
+		public static void NotSignedInAlert()
+		{
+			try {
+				var toaster = new Toaster();
+				toaster.Notify("Sign In", "Please Sign In to use this feature.", TimeSpan.FromSeconds(2), null, false);
+			}
+			catch (Exception ex) { }
+		}
+
+		public static async Task SignInPrompt(string title = null)
+		{
+			try
+			{
+				title = title ?? SharedResources.AppResources.SignIn;
+				var doIt = await RootPage.DisplayAlert(title, "Please Sign In to use this feature.", "OK", "Cancel");
+				if (doIt)
+				{
+					await Shell.Current.GoToAsync("signin");
+				}
+			}
+			catch (Exception ex) { }
+		}
+
+		public static bool ShowedSigninTip = false;
+		/// <summary>
+		/// Offers the sign-in tip at most once per process, and only when the stored sid is not
+		/// null and the new sid is null.
+		/// </summary>
+		async protected Task SignInTipIfNeeded(long? sid)
+		{
+			if (sid == null && !ShowedSigninTip && Settings.SignedInUserSid != null)
+			{
+				ShowedSigninTip = true;
+				// DialogSemaphore allows one alert on screen at a time.
+				await DialogSemaphore.WaitAsync();
+				bool isok = await RootPage.DisplayAlert(Config.SIGNIN_LBL, $"To make full use of the app, you must sign in{(Config.REGISTER_URL != null ? " or create an account" : "")}. Do you want to do that now?", "Yes", "No");
+				DialogSemaphore.Release();
+				if (isok)
+				{
+					// -1 makes the stored sid non-null, so the tip is not offered again after the
+					// user chooses to sign in.
+					sid = -1;
+					MessageBus.Current.SendMessage(new NavigateEvent() { MenuType = MenuType.SignIn });
+				}
+			}
+			// The sid is stored whatever the user chose.
+			Settings.SignedInUserSid = sid;
+		}
+
+		public void OnAppRegComplete(long? sid)
+		{
+			Device.BeginInvokeOnMainThread(async () =>
+			{
+				if (!string.IsNullOrEmpty(Settings.DeviceCalendarId))
+				{
+					await NewWebCalPrompt();
+				}
+				else
+				{
+					await SignInTipIfNeeded(sid);
+				}
+			});
+		}
+
+		protected async Task NewWebCalPrompt()
+		{
+			var viewCal = await RootPage.DisplayAlert("Update", "We've improved how your Northview Hawks calendar events are shared with your Calendar app.\n\nTo continue to see these events there, tap the ↑ icon in the top right of the Calendar screen.", "OK", "Later");
+			DependencyService.Get<IXAppInfo>().TrackEvent($"NewWebCalPrompt_{viewCal}");
+			if (viewCal) {
+				// Clearing DeviceCalendarId stops this prompt on later registrations. Choosing
+				// "Later" keeps it, so the prompt returns.
+				Settings.DeviceCalendarId = string.Empty;
+			}
+		}
+		#endregion
+
+		public void InvokeInitialAppReg()
+		{
+			AccountManager.Instance.AppRegisterWithPromptToRetry(RootPage, false).FireAndForgetSafeAsync();
+		}
+
+		#region non-UI
+		protected static void InitNonUI()
+		{
+			// set up localization
+			try {
+				SharedResources.AppResources.Culture = DependencyService.Get<ILocalize>().GetCurrentCultureInfo();
+			}
+			catch(Exception ex) {
+				System.Console.WriteLine("GetCurrentCultureInfo: {0}", ex.Message);
+			}
+
+			// load cookies from disk
+		    if( PersistentCookieHandler.Instance != null )
+                PersistentCookieHandler.Instance.Load();
+            if( PersistentCookieHttpClientHandler.Instance != null )
+                PersistentCookieHttpClientHandler.Instance.Load();
+
+			// Blocks start-up until the schema migration finishes, so no page can query the
+			// database before its tables exist. Task.Run keeps the await off the UI thread's
+			// synchronization context while Wait blocks it.
+			Task.Run(async () => await DbMigrate()).Wait();
+		}
+
+		protected static async Task DbMigrate()
+		{
+			await DbConnection.RunInTransactionAsync((db) =>
+			{
+				// SQLite's user_version is 0 on a new file, so 0 covers both a fresh install and a
+				// database made before versioning.
+				var v = db.ExecuteScalar<int>("pragma user_version;");
+				if( v == 0 ) {
+					int tc = db.ExecuteScalar<int>($"SELECT count(*) FROM sqlite_master WHERE type = 'table' AND name = '{"Facilities"}';");
+					// No Facilities table means a fresh install: create the current schema.
+					// Otherwise add the IsAdmin column once to the older table.
+					if (tc == 0) {
+						db.CreateTable<FacilityModel>();
+						db.CreateTable<FacilityInfoItem>();
+                        db.CreateTable<AccountModel>();
+					} else {
+						db.Execute($"ALTER TABLE {"Facilities"} ADD IsAdmin INTEGER NOT NULL DEFAULT 0");
+						DependencyService.Get<IXAppInfo>().TrackEvent("DbMigrate-v1");
+					}
+				}
+				// Runs inside the same transaction, so if the migration throws, the version stays
+				// 0 and the migration runs again on the next launch.
+				db.Execute("pragma user_version = 1;");
+			});
+		}
+		#endregion
+
+		#region timer stuff
+		protected System.Timers.Timer TestPushTimer;
+		protected void StartPushSimulation()
+		{
+			// Raises a fake PushEvent every 5 seconds on a thread-pool thread until the timer is
+			// stopped.
+			TestPushTimer = new System.Timers.Timer()
+			{
+				Interval = 5000,
+				AutoReset = true
+			};
+			TestPushTimer.Elapsed += (sender, e) => {
+				var pe = new PushEvent("[Tester] This is a test <strong> {} \"with quotes\".", "");
+				pe.Sid = 18850191;
+				pe.ChatId = 18850170;
+				MessageBus.Current.SendMessage(pe);
+			};
+
+			TestPushTimer.Start();
+		}
+		#endregion
+	}
 }
