@@ -70,7 +70,7 @@ namespace Bribeto.Shared {
                 string url = Account?.LogoutUrl;
                 if (!string.IsNullOrEmpty(url) && url.StartsWith("/"))
                 {
-                    url = "https://school.example/" + url.Substring(1);
+                    url = Config.URL_BASE + url.Substring(1);
                 }
                 return url;
             }
@@ -164,7 +164,7 @@ namespace Bribeto.Shared {
                 // The query flag is "login" whenever a username or an OAuth2 issuer is given;
                 // otherwise it is "resume" or "start" depending on isResume.
                 string url = string.Format("{0}user/appreg?{1}",
-                    "https://school.example/",
+                    Config.URL_BASE,
                         (username == null &&
                             oauth2_iss == null ? (isResume? "resume" : "start") : "login"));
 
@@ -186,12 +186,12 @@ namespace Bribeto.Shared {
                     new KeyValuePair<string, string>("dpv", Plugin.DeviceInfo.CrossDeviceInfo.Current.Version),
                     new KeyValuePair<string, string>("v", deviceInfo.GetVersionName()),
                     new KeyValuePair<string, string>("vb", deviceInfo.GetVersionCode().ToString()),
-                    new KeyValuePair<string, string>("token", Preferences.Get("pushtoken", "")),
+                    new KeyValuePair<string, string>("token", Preferences.Get(App.PREFS_PUSHTOKEN, "")),
                     new KeyValuePair<string, string>("api", "1"),
                     new KeyValuePair<string, string>("facilities", json)
                 };
 
-                string tokenr = Preferences.Get("tokenr", "");
+                string tokenr = Preferences.Get(App.PREFS_TOKEN_REASON, "");
                 // On an emulator any stored tokenr is replaced with a fixed marker; a real device
                 // with no stored value sends no tokenr field at all.
                 if (DeviceInfo.DeviceType == DeviceType.Virtual) {
@@ -492,7 +492,7 @@ namespace Bribeto.Shared {
             try
             {
 
-                string url = string.Format("{0}user/logout", "https://school.example/");
+                string url = string.Format("{0}user/logout", Config.URL_BASE);
                 // Local state is cleared only when the server accepts the logout; on a failure
                 // status the user stays signed in and the callback receives false.
                 var response = await App.restClient.PostAsync(url, new StringContent(""));
@@ -547,7 +547,7 @@ namespace Bribeto.Shared {
             var content = new FormUrlEncodedContent(values);
 
             string url = string.Format("{0}api/u/?v=4",
-                "https://school.example/");
+                Config.URL_BASE);
             App.restClient.SendAsyncWithHeaders(new HttpMethod("PATCH"), url, content).ContinueWith((task) =>
             {
                 if (task.IsFaulted)

@@ -13,7 +13,7 @@ namespace Bribeto.Shared
     public class AccountModel : INotifyPropertyChanged
     {
         private string email;
-        [JsonProperty("email"), MaxLength(75)]
+        [JsonProperty("email"), MaxLength(Config.USER_EMAIL_MAX_LENGTH)]
         public string Email
         {
             get { return email; }
@@ -33,7 +33,7 @@ namespace Bribeto.Shared
         }
 
         private string firstName;
-        [JsonProperty("first_name"), MaxLength(30)]
+        [JsonProperty("first_name"), MaxLength(Config.USER_FIRSTNAME_MAX_LENGTH)]
         public string FirstName
         {
             get { return firstName; }
@@ -49,7 +49,7 @@ namespace Bribeto.Shared
         }
 
         private string lastName;
-        [JsonProperty("last_name"), MaxLength(30)]
+        [JsonProperty("last_name"), MaxLength(Config.USER_LASTNAME_MAX_LENGTH)]
         public string LastName
         {
             get { return lastName; }
@@ -80,7 +80,7 @@ namespace Bribeto.Shared
         }
 
         private string phone;
-        [JsonProperty("phone"), MaxLength(10)]
+        [JsonProperty("phone"), MaxLength(Config.USER_PHONE_MAX_LENGTH)]
         public string Phone
         {
             get { return phone; }
@@ -164,16 +164,16 @@ namespace Bribeto.Shared
             }
         }
 
-        [JsonProperty("org_userid"), MaxLength(20)]
+        [JsonProperty("org_userid"), MaxLength(Config.USER_ORG_USERID_MAX_LENGTH)]
         public string OrgUserId { get; set; }
 
         [JsonProperty("logout_url"), MaxLength(120)]
         public string LogoutUrl { get; set; }
 
-        [JsonProperty("parent_code"), MaxLength(12)]
+        [JsonProperty("parent_code"), MaxLength(Config.USER_PARENTCODE_MAX_LENGTH)]
         public string ParentCode { get; set; }
 
-        [JsonProperty("locale"), MaxLength(10)]
+        [JsonProperty("locale"), MaxLength(Config.USER_LOCALE_MAX_LENGTH)]
         public string Locale
         {
             get

@@ -129,7 +129,7 @@ namespace Bribeto.Shared
         {
             // Example: "March 5, 2024 | Tuesday"; a Date that fails to parse yields the default
             // DateTime instead.
-            get { return String.Format("{0:MMMM d, yyyy | dddd}", DateAsLocalTimeObj); }
+            get { return String.Format(Config.LONG_DATE_FORMAT, DateAsLocalTimeObj); }
         }
 
         [Ignore]

@@ -38,12 +38,12 @@ namespace Bribeto.Shared
 		{
 			// Only links under this host are handled. Others are ignored before reaching the base
 			// handler.
-			if (!uri.ToString().ToLowerInvariant().StartsWith("https://school.example/", StringComparison.Ordinal))
+			if (!uri.ToString().ToLowerInvariant().StartsWith(Config.URL_BASE, StringComparison.Ordinal))
 			{
 				return;
 			}
 
-			var lnk = uri.ToString().Replace("https://school.example/", string.Empty).Trim();
+			var lnk = uri.ToString().Replace(Config.URL_BASE, string.Empty).Trim();
 			try {
 				await Shell.Current.GoToAsync(lnk);
 			} catch (Exception ex) {
@@ -90,10 +90,10 @@ namespace Bribeto.Shared
 						// Registers again only if the last registration is more than 120 seconds
 						// old. For example, resuming 90 seconds after registering only refreshes
 						// messages.
-						if (AccountManager.Instance.LastRegistered < (now - TimeSpan.FromSeconds(120)))
+						if (AccountManager.Instance.LastRegistered < (now - TimeSpan.FromSeconds(Config.RESUME_APPREG_SECS)))
 						{
 							// Waits 5 seconds after resume before registering.
-							await Task.Delay(5000);
+							await Task.Delay(TimeSpan.FromSeconds(Config.RESUME_DELAY_SECS));
 							AccountManager.ResetInitialLaunch();
 							await AccountManager.Instance.AppRegisterWithPromptToRetry(RootPage, true);
 						}
@@ -316,7 +316,7 @@ namespace Bribeto.Shared
 				// database made before versioning.
 				var v = db.ExecuteScalar<int>("pragma user_version;");
 				if( v == 0 ) {
-					int tc = db.ExecuteScalar<int>($"SELECT count(*) FROM sqlite_master WHERE type = 'table' AND name = '{"Facilities"}';");
+					int tc = db.ExecuteScalar<int>($"SELECT count(*) FROM sqlite_master WHERE type = 'table' AND name = '{FacilityModel.TableName}';");
 					// No Facilities table means a fresh install: create the current schema.
 					// Otherwise add the IsAdmin column once to the older table.
 					if (tc == 0) {
@@ -324,7 +324,7 @@ namespace Bribeto.Shared
 						db.CreateTable<FacilityInfoItem>();
                         db.CreateTable<AccountModel>();
 					} else {
-						db.Execute($"ALTER TABLE {"Facilities"} ADD IsAdmin INTEGER NOT NULL DEFAULT 0");
+						db.Execute($"ALTER TABLE {FacilityModel.TableName} ADD IsAdmin INTEGER NOT NULL DEFAULT 0");
 						DependencyService.Get<IXAppInfo>().TrackEvent("DbMigrate-v1");
 					}
 				}

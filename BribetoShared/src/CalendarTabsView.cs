@@ -79,7 +79,7 @@ namespace Bribeto.Shared
 
             // With no saved value, iOS opens on Month (1) and other platforms on Agenda (0).
             var lastTab = Device.RuntimePlatform == "iOS" ? 1 : 0;
-            lastTab = Preferences.Get("last_tab_cal", lastTab);
+            lastTab = Preferences.Get(App.PREFS_LAST_TAB_CALENDAR, lastTab);
 
             // Any nonzero stored value opens Month.
             if (lastTab != 0)

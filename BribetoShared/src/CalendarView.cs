@@ -72,7 +72,7 @@ namespace Bribeto.Shared
 		{
             // Stored on every appearance, including repeat ones, because it comes before the early
             // return.
-            Preferences.Set("last_tab_cal", 1);
+            Preferences.Set(App.PREFS_LAST_TAB_CALENDAR, 1);
 
 			// A non-null calendar means the layout already exists. Rebuilding it would add a
 			// second set of bindings and subscriptions.

@@ -34,7 +34,7 @@ namespace Bribeto.Shared
         {
 			// The facility with this id gets no message list, only links; every HasNews check in
 			// this class follows this one test.
-			return Facility != null && Facility.Id != 196423;
+			return Facility != null && Facility.Id != Config.DEFAULT_FACILITY_ID;
         }
 
 		protected Xamarin.Forms.ListView newslistView = new Xamarin.Forms.ListView();

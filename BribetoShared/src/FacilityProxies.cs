@@ -56,7 +56,7 @@ public class GroupsProxyList : FacilityModelProxyList
     protected override IEnumerable<Grouping<String, FacilityModel>> FilterByCategory(IEnumerable<FacilityModel> facilities)
     {
         // Facility 196423 is left out here; DefaultFacilityProxyList shows it separately.
-        return facilities.Where(f => !isFacilities1(f.Category) && (f.Id != 196423)) // Id != default
+        return facilities.Where(f => !isFacilities1(f.Category) && (f.Id != Config.DEFAULT_FACILITY_ID))
             .OrderBy(f => f.Category).ThenBy(f => f.Name)
             .GroupBy(f => f.Category).Select(activityGroup => new Grouping<String, FacilityModel>(activityGroup.Key, activityGroup));
     }
@@ -67,7 +67,7 @@ public class AllClassesProxyList : FacilityModelProxyList
     protected override IEnumerable<Grouping<String, FacilityModel>> FilterByCategory(IEnumerable<FacilityModel> facilities)
     {
         // Priority sorts first, so categories appear in priority order rather than alphabetically.
-        return facilities.Where(f => isFacilities1(f.Category) && (f.Id != 196423)) // Id != default
+        return facilities.Where(f => isFacilities1(f.Category) && (f.Id != Config.DEFAULT_FACILITY_ID))
             .OrderBy(f => f.Priority).ThenBy(f => f.Category).ThenBy(f => f.Name)
             .GroupBy(f => f.Category).Select(activityGroup => new Grouping<String, FacilityModel>(activityGroup.Key, activityGroup));
     }
@@ -78,7 +78,7 @@ public class ClassesProxyList : AllClassesProxyList
     protected override IEnumerable<Grouping<String, FacilityModel>> FilterByCategory(IEnumerable<FacilityModel> facilities)
     {
         // The same as the base selection, with ZipCode added between category and name.
-        return facilities.Where(f => isFacilities1(f.Category) && (f.Id != 196423)) // Id != default
+        return facilities.Where(f => isFacilities1(f.Category) && (f.Id != Config.DEFAULT_FACILITY_ID))
             .OrderBy(f => f.Priority).ThenBy(f => f.Category).ThenBy(f => f.ZipCode).ThenBy(f => f.Name)
             .GroupBy(f => f.Category).Select(activityGroup => new Grouping<String, FacilityModel>(activityGroup.Key, activityGroup));
     }
@@ -88,7 +88,7 @@ public class DefaultFacilityProxyList : FacilityModelProxyList
 {
     protected override IEnumerable<Grouping<String, FacilityModel>> FilterByCategory(IEnumerable<FacilityModel> facilities)
     {
-        return facilities.Where(f => f.Id == 196423)
+        return facilities.Where(f => f.Id == Config.DEFAULT_FACILITY_ID)
             .OrderBy(f => f.Name)
             .GroupBy(f => f.Category).Select(activityGroup => new Grouping<String, FacilityModel>(activityGroup.Key, activityGroup));
     }

@@ -37,7 +37,7 @@ namespace Bribeto.Shared
             // Set some content
             InstructionsLabel = new Label
             {
-                Text = string.Format("To contact your {0}, please see the {1} screen. This form is for comments or questions regarding this app only. We'd love to hear your feedback!", "school", "Home"),
+                Text = string.Format("To contact your {0}, please see the {1} screen. This form is for comments or questions regarding this app only. We'd love to hear your feedback!", Config.CUSTOMER_TXT, Config.HOME_LBL),
                 TextColor = Color.Gray,
                 FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                 HorizontalOptions = LayoutOptions.Center,

@@ -106,8 +106,8 @@ namespace Bribeto.Shared
             var localeObjs = new List<LocaleObj> {
                     new LocaleObj { Code="", Label=defaultLabel, Id = lc++ }
             };
-            // Parsing "{}" gives no entries, so only the default entry is returned.
-            JObject json = JObject.Parse("{}");
+            // LOCALES_JSON_STR is "{}", which gives no entries, so only the default entry is returned.
+            JObject json = JObject.Parse(Config.LOCALES_JSON_STR);
             foreach (KeyValuePair<string, JToken> ol in json)
             {
                 // Each label is the last value of its entry.

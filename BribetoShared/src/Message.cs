@@ -71,8 +71,8 @@ namespace Bribeto.Shared
 
 		public bool IsNotifyAll ()
 		{
-			// Messages addressed to this recipient id are treated as going to everyone.
-			return RecipientType == 196423L;
+			// Messages addressed to the default facility are treated as going to everyone.
+			return RecipientType == Config.DEFAULT_FACILITY_ID;
 		}
 
 		[JsonProperty ("text")]

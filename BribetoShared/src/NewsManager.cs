@@ -223,9 +223,9 @@ namespace Bribeto.Shared
 				result = Regex.Replace(result, @"^\s+", string.Empty, RegexOptions.Singleline);
 				result = Regex.Replace(result, @"^\s*\n$", string.Empty, RegexOptions.Multiline);
 
-                if (result.Length > 150)
+                if (result.Length > Config.MAX_MSGLIST_TEXT_LENGTH)
                 {
-                    return result.Substring(0, 150) + "…";
+                    return result.Substring(0, Config.MAX_MSGLIST_TEXT_LENGTH) + "…";
                 }
 				return result;
 			}

@@ -42,7 +42,7 @@ namespace Bribeto.Shared
                     {
                         // FirstAsync throws InvalidOperationException when no row matches, for
                         // example before the record has been synced.
-                        var f = await App.DbConnection.Table<FacilityModel>().Where(x => x.Id == 196423L).FirstAsync();
+                        var f = await App.DbConnection.Table<FacilityModel>().Where(x => x.Id == Config.DEFAULT_FACILITY_ID).FirstAsync();
                         Facility = f;
                     }
                     // Runs only when the lookup succeeded, so the base never builds links from a

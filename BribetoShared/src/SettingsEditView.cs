@@ -298,9 +298,9 @@ namespace Bribeto.Shared
 
             secNotifSettings = new TableSection("Notifications");
 
-            // "{}".Length is 2, so this condition is always false and the locale picker is never
-            // added.
-            if ("{}".Length > 2)
+            // LOCALES_JSON_STR is "{}", of length 2, so this condition is false and the locale picker
+            // is not added.
+            if (Config.LOCALES_JSON_STR.Length > 2)
             {
                 secNotifSettings.Add(_localePickerCell);
             }

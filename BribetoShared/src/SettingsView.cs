@@ -25,7 +25,7 @@ namespace Bribeto.Shared
 			cli = new CommandListItem { Title = App.Xlate("Schools"), Subtitle = string.Format("Subscribe to your {0}.", "schools"), ImageSource = "classes.png", Url = "/subscr_1/" };
 			list.Add(cli);
 			
-			cli = new CommandListItem { Title = App.Xlate("Groups"), Subtitle = string.Format("Subscribe to your {0}.", "groups"), ImageSource = "groups.png", Url = "/subscr_2/" };
+			cli = new CommandListItem { Title = App.Xlate("Groups"), Subtitle = string.Format("Subscribe to your {0}.", Config.FACILITIES2_TXT), ImageSource = "groups.png", Url = "/subscr_2/" };
 			list.Add(cli);
 
 			var listView = new CommandListView

@@ -138,7 +138,7 @@ namespace Bribeto.Shared
             }
 
             // First and last names must be 1–30 characters.
-            if (_firstNameEntry.Text == null || _firstNameEntry.Text.Length < 1 || _firstNameEntry.Text.Length > 30) {
+            if (_firstNameEntry.Text == null || _firstNameEntry.Text.Length < 1 || _firstNameEntry.Text.Length > Config.USER_FIRSTNAME_MAX_LENGTH) {
                 _firstNameEntry.BackgroundColor = Color.Yellow;
                 isValid = false;
             }
@@ -150,7 +150,7 @@ namespace Bribeto.Shared
                 _categoryPicker.BackgroundColor = Color.Yellow;
                 isValid = false;
             }
-            if (_lastNameEntry.Text == null || _lastNameEntry.Text.Length < 1 || _lastNameEntry.Text.Length > 30) {
+            if (_lastNameEntry.Text == null || _lastNameEntry.Text.Length < 1 || _lastNameEntry.Text.Length > Config.USER_LASTNAME_MAX_LENGTH) {
                 _lastNameEntry.BackgroundColor = Color.Yellow;
                 isValid = false;
             }
@@ -159,7 +159,7 @@ namespace Bribeto.Shared
                 isValid = false;
             }
             // Null or over 128 characters fails. An empty string passes this check.
-            if (_passwordEntry.Text == null || _passwordEntry.Text.Length > 128) {
+            if (_passwordEntry.Text == null || _passwordEntry.Text.Length > Config.USER_PASSWORD_MAX_LENGTH) {
                 _passwordEntry.BackgroundColor = Color.Yellow;
                 isValid = false;
             }
@@ -202,7 +202,7 @@ namespace Bribeto.Shared
         public async Task SaveToServer() {
             string alert = null;
             try {
-                string uri = "https://school.example/user/login";
+                string uri = Config.REGISTER_URL;
                 // Validate guarantees a category, so the cast is reached only with a selection.
                 // Item1 is sent, while Item2 is only the displayed label.
                 var post_params = new List<KeyValuePair<string, string>> {

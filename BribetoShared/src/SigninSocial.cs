@@ -50,7 +50,7 @@ namespace Bribeto.Shared
 			{
 				// Providers and domains are matched by position. An unknown provider gives index
 				// -1, which throws IndexOutOfRangeException and leads to an empty result.
-				string[] providers = "google,azuread".Split(",");
+				string[] providers = Config.SOCIAL_OPTIONS.Split(",");
 				string[] domains = "students.example,staff.example".Split(",");
 				if (providers.Length == domains.Length) {
 					var providerIndex = Array.IndexOf(providers, authprovider);

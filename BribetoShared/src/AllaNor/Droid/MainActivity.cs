@@ -115,13 +115,13 @@ namespace AllaNor.Droid
                 FirebaseAnalytics.GetInstance(CrossCurrentActivity.Current.AppContext).LogEvent("ftx_DroidUnexpectedBlankToken");
                 return;
             }
-            String prevTok = Xamarin.Essentials.Preferences.Get("pushtoken", "");
+            String prevTok = Xamarin.Essentials.Preferences.Get(Bribeto.Shared.App.PREFS_PUSHTOKEN, "");
             // AppRegister runs only when the token actually changes, so repeated events with the
             // same token do not register again.
             if (prevTok != evnt.DeviceToken)
             {
                 Console.WriteLine("PushNotificationRegistrationEventHandler setting token");
-                Xamarin.Essentials.Preferences.Set("pushtoken", evnt.DeviceToken);
+                Xamarin.Essentials.Preferences.Set(Bribeto.Shared.App.PREFS_PUSHTOKEN, evnt.DeviceToken);
                 AppRegister();
             }
 
@@ -224,7 +224,7 @@ namespace AllaNor.Droid
 				Console.WriteLine(ex.GetBaseException().Message);
 			}
 
-			String pushToken = Xamarin.Essentials.Preferences.Get("pushtoken", "");
+			String pushToken = Xamarin.Essentials.Preferences.Get(Bribeto.Shared.App.PREFS_PUSHTOKEN, "");
 			// Migrates a token saved under the older setting into Preferences when the current key
 			// is empty.
 			if (String.IsNullOrEmpty(pushToken))
@@ -232,7 +232,7 @@ namespace AllaNor.Droid
 				pushToken = Bribeto.Shared.Settings.DeprecatedPushToken;
 				if (!String.IsNullOrEmpty(pushToken))
 				{
-					Xamarin.Essentials.Preferences.Set("pushtoken", pushToken);
+					Xamarin.Essentials.Preferences.Set(Bribeto.Shared.App.PREFS_PUSHTOKEN, pushToken);
 				}
 			}
 			// With no network, or with a token already saved, registration runs at once and no
@@ -246,7 +246,7 @@ namespace AllaNor.Droid
 				// case the registration handler already saved one.
 				deviceTokenTimer.Elapsed += async (sender, e) =>
 					{
-						String tkn = Xamarin.Essentials.Preferences.Get("pushtoken", "");
+						String tkn = Xamarin.Essentials.Preferences.Get(Bribeto.Shared.App.PREFS_PUSHTOKEN, "");
 						//Under some circumstances InstanceId.Instance.GetToken() simply never
 						//returns a result[observed here].
 						//As a workaround, we will reset via code.
