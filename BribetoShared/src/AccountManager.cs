@@ -182,7 +182,7 @@ namespace Bribeto.Shared {
                     new KeyValuePair<string, string>("uuid", GetAppUuid()),
                     new KeyValuePair<string, string>("os", Plugin.DeviceInfo.CrossDeviceInfo.Current.Platform.ToString()),
                     new KeyValuePair<string, string>("dp", Plugin.DeviceInfo.CrossDeviceInfo.Current.Platform.ToString()),
-                    new KeyValuePair<string, string>("dn", ((object)Plugin.DeviceInfo.CrossDeviceInfo.Current.Model).ToString()),
+                    new KeyValuePair<string, string>("dn", Plugin.DeviceInfo.CrossDeviceInfo.Current.Model),
                     new KeyValuePair<string, string>("dpv", Plugin.DeviceInfo.CrossDeviceInfo.Current.Version),
                     new KeyValuePair<string, string>("v", deviceInfo.GetVersionName()),
                     new KeyValuePair<string, string>("vb", deviceInfo.GetVersionCode().ToString()),
@@ -333,7 +333,7 @@ namespace Bribeto.Shared {
 
                             // Save AppRegisterResponseModel.
                             var acc = new AccountModel();
-                            acc.CopyAll2(_account);
+                            acc.CopyOwnProperties(_account);
                             await App.DbConnection.InsertAsync(acc);
                         }
 

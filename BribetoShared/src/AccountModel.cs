@@ -290,7 +290,7 @@ namespace Bribeto.Shared
             if (e != null) e.SetValue(this, e.GetValue(o, null));
         }
 
-        public void CopyAll2<T>(T o)
+        public void CopyOwnProperties<T>(T o)
         {
             PropertyInfo e = null;
 
@@ -364,8 +364,8 @@ namespace Bribeto.Shared
         /// </summary>
         public bool CheckSignedIn(Page page, bool prompt = true, string promptTitle = null)
         {
-            bool idn = IsSignedIn;
-            if (idn == false)
+            bool isSignedIn = IsSignedIn;
+            if (isSignedIn == false)
             {
                 if (prompt)
                 {
@@ -376,7 +376,7 @@ namespace Bribeto.Shared
                     App.NotSignedInAlert();
                 }
             }
-            return idn;
+            return isSignedIn;
         }
     }
 }

@@ -16,18 +16,17 @@ namespace Bribeto.Shared
             {
                 // The getter reads the pickers, not the bindable value, so it reflects user edits
                 // that are not yet pushed to ValueProperty.
-                DateTime val = _date.Date.Date + _time.Time;
-                return val;
+                return _date.Date.Date + _time.Time;
             }
             set { SetValue(ValueProperty, value); }
         }
         public DatePicker DatePicker { get { return _date; } }
         public TimePicker TimePicker { get { return _time; } }
         public static readonly BindableProperty ValueProperty =
-            BindableProperty.Create ("Value", typeof(DateTime), typeof(DateTimeControl), default(DateTime), BindingMode.TwoWay, null, null, (bindable, oldValue, newValue_) =>
+            BindableProperty.Create ("Value", typeof(DateTime), typeof(DateTimeControl), default(DateTime), BindingMode.TwoWay, null, null, (bindable, oldValue, newValue) =>
             {
                 var ctrl = (DateTimeControl)bindable;
-                DateTime newDate = (DateTime) newValue_;
+                DateTime newDate = (DateTime) newValue;
 
                 // The time is set first, then the date; the date picker's Date keeps only the date
                 // part.

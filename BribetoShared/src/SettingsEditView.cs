@@ -54,7 +54,7 @@ namespace Bribeto.Shared
 
             // Set the values of our account type - not bound!
             _notifyPhoneInitialValue = AccountManager.Instance.Account.NotifyPhone;
-            Account.CopyAll2<AppRegisterResponseModel>(AccountManager.Instance.Account);
+            Account.CopyOwnProperties<AppRegisterResponseModel>(AccountManager.Instance.Account);
         }
 
         // ---------------------------------------------------------------------

@@ -103,7 +103,7 @@ namespace Bribeto.Shared
 			};
 		}
 
-		private async void mp(object sender, ItemTappedEventArgs args)
+		private async void OnItemTapped(object sender, ItemTappedEventArgs args)
 		{
 			var item = args.Item as CommandListItem;
 			if (item.Url == CommandListView.URL_IGNORE)

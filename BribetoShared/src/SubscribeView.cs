@@ -93,7 +93,7 @@ namespace Bribeto.Shared
 				if (item != null)
 				{
 					Toaster toaster = new Toaster();
-					toaster.Notify("Class/Group", (string)item.Name.Clone(), TimeSpan.FromSeconds(1.0));
+					toaster.Notify("Class/Group", item.Name, TimeSpan.FromSeconds(1.0));
 				}
 				lv.SelectedItem = null;
 			};

@@ -175,7 +175,7 @@ namespace Bribeto.Shared
 		protected override void OnAppearing()
         {
 			base.OnAppearing();
-			((Content as LayoutWithStatus).StatusLabel as Label).Text = 
+			(Content as LayoutWithStatus).StatusLabel.Text = 
 				(AccountManager.Instance.Account.IsSignedIn ?
 					string.Format(EmptyStatusText(), Label) :
 					"Please Sign In to use this feature.");

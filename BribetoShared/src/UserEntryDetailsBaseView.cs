@@ -159,7 +159,7 @@ namespace Bribeto.Shared
 
             _entry.Name = NameEntry.Text;
             _entry.FacilityId = viewModel.classIdsList[ClassPicker.SelectedIndex];
-            _entry.FacilityName = (string)viewModel.classList[ClassPicker.SelectedIndex];
+            _entry.FacilityName = viewModel.classList[ClassPicker.SelectedIndex];
             _entry.Status = CompletedSwitch.IsToggled ? 1 : 0;
         }
 

@@ -12,8 +12,7 @@ namespace Bribeto.Shared
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var ret = !string.IsNullOrEmpty((string)value);
-            return ret;
+            return !string.IsNullOrEmpty((string)value);
         }
         /// <summary>
         /// One-way only; ConvertBack always returns null.

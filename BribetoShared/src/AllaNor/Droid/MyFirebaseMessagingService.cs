@@ -34,11 +34,11 @@ namespace AllaNor.Droid
             notificationManagerCompat.CancelAll();
         }
 
-        public override void OnNewToken(string p0)
+        public override void OnNewToken(string token)
         {
-            base.OnNewToken(p0);
+            base.OnNewToken(token);
             System.Console.WriteLine("MyFirebaseMessagingService.OnNewToken");
-            MessageBus.Current.SendMessage(new PushNotificationRegistrationEvent(p0));
+            MessageBus.Current.SendMessage(new PushNotificationRegistrationEvent(token));
         }
 
         // Firebase server will call this handler when push data is received.

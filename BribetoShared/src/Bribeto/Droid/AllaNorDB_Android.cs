@@ -16,8 +16,7 @@ namespace Bribeto.Droid
         {
             var sqliteFilename = "ft_v219.db3";
             string libraryPath = FileAccessHelper.GetLocalFilePath(sqliteFilename);
-            var conn = new SQLite.SQLiteAsyncConnection(libraryPath, true);
-            return conn;
+            return new SQLite.SQLiteAsyncConnection(libraryPath, true);
         }
     }
 }
