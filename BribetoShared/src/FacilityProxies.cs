@@ -15,10 +15,10 @@ public abstract class FacilityModelProxyList : ProxyList<Grouping<String, Facili
     public string textFilter = "";
 
     /// <summary>
-    /// Matches categories that start with one of these words, after optional leading whitespace;
-    /// the match is case sensitive.
+    /// Matches categories that start with one of the FACILITIES1_CATEGORIES words, after optional
+    /// leading whitespace; the match is case sensitive.
     /// </summary>
-    private static Regex Fac1Regex = new Regex(@"^\s*(Schools|Classes|Pod|Grade)", RegexOptions.Compiled);
+    private static Regex Fac1Regex = new Regex(@"^\s*(" + Config.FACILITIES1_CATEGORIES + ")", RegexOptions.Compiled);
 
     protected abstract IEnumerable<Grouping<String, FacilityModel>> FilterByCategory(IEnumerable<FacilityModel> facilities);
 

@@ -35,10 +35,7 @@ namespace Bribeto.Shared
                             string item = viewModel.classList[n];
                             ClassPicker.Items.Add(item);
                             if (_entry != null) {
-                                long num = viewModel.classIdsList[n];
-                                long? facilityId = _entry.FacilityId;
-
-                                if (num == facilityId && facilityId.HasValue) {
+                                if (viewModel.classIdsList[n] == _entry.FacilityId) {
                                     i = n;
                                 }
                             }
