@@ -151,15 +151,15 @@ namespace Bribeto.Shared
 							var name = (Master as MenuPage).TopMenuLinks [(int)id - (int)MenuType.TopLink1];
 							var url = Config.TOP_MENU_LINKS [name];
 							bool useModal = false;
-							var page2 = CommandListViewGeneric<CommandListCell>.PageForUrl (url, name, ref useModal);
-							if (page2 != null) {
+							var linkPage = CommandListViewGeneric<CommandListCell>.PageForUrl (url, name, ref useModal);
+							if (linkPage != null) {
 								// Modal link pages are pushed each time and not cached. Other link
 								// pages are cached like fixed entries.
 								if (useModal) {
-									Navigation.PushModalAsync(new BrandedNavigationPage(page2));
+									Navigation.PushModalAsync(new BrandedNavigationPage(linkPage));
 									return;
 								} else {
-									pages.Add(id, new BrandedNavigationPage(page2));
+									pages.Add(id, new BrandedNavigationPage(linkPage));
 								}
 							}
 						} catch (Exception e2) {

@@ -105,9 +105,9 @@ namespace AllaNor.Droid
 
             }
         }
-        public void PushNotificationRegistrationEventHandler(object evnt_)
+        public void PushNotificationRegistrationEventHandler(object message)
         {
-            PushNotificationRegistrationEvent evnt = evnt_ as PushNotificationRegistrationEvent;
+            PushNotificationRegistrationEvent evnt = message as PushNotificationRegistrationEvent;
             // A missing or empty token is logged to analytics and ignored, so the stored token is
             // never overwritten with a blank.
             if (evnt == null || evnt.DeviceToken == "")
