@@ -74,7 +74,7 @@ namespace Bribeto.Tests
             _app.Do("tap View / Change Settings");
             _app.Do("type Last Name = Leeds");
             Assert.Contains("TOAST Settings: Saved", _app.Do("tap Save Changes"));
-            _app.OnMain(() => { _ = AccountManager.Instance.AppRegisterOrLogin(); });
+            _app.OnMain(() => AccountManager.Instance.AppRegisterOrLogin()).Wait();
             Assert.Equal("Leeds", AccountManager.Instance.Account.LastName);
 
             _app.Do("type Last Name = Lee");

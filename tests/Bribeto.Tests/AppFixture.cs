@@ -133,7 +133,7 @@ namespace Bribeto.Tests
             if (AccountManager.Instance.Account.Email != email || !AccountManager.Instance.Account.IsSignedIn)
             {
                 SignOut();
-                OnMain(() => { _ = AccountManager.Instance.AppRegisterOrLogin(email, password); });
+                OnMain(() => AccountManager.Instance.AppRegisterOrLogin(email, password)).Wait();
             }
             Home();
         }
@@ -142,7 +142,7 @@ namespace Bribeto.Tests
         {
             if (AccountManager.Instance.Account.IsSignedIn)
             {
-                OnMain(() => { _ = AccountManager.LogoutAsync(); });
+                OnMain(() => AccountManager.LogoutAsync()).Wait();
             }
             Home();
         }

@@ -79,16 +79,16 @@ namespace Bribeto.Tests
                 $"{{\"sid\":3,\"date\":\"{day}\",\"name\":\"All day\"}}," +
                 "{\"sid\":4,\"date\":\"2030-01-02\",\"name\":\"Later day\"}]";
             var manager = ActivityManager.Instance;
-            _app.OnMain(() => { _ = manager.GetActivityItemsAsync(); });
+            _app.OnMain(() => manager.GetActivityItemsAsync()).Wait();
 
-            var groups = manager.Cast<Grouping<string, ActivityModel>>().ToList();
+            var groups = _app.OnMain(() => manager.Cast<Grouping<string, ActivityModel>>().ToList());
             Assert.Equal(2, groups.Count);
             Assert.Equal(new[] { "All day", "Early", "Late" }, groups[0].Select(a => a.Name));
             Assert.Equal(3, ((System.Collections.ICollection)manager.TargetList2[DateTime.Today]).Count);
             Assert.Equal($"{new DateTime(2000, 1, 1, 14, 0, 0):t}: Late", groups[0].Last().ListText);
 
             Settings.ActivityList = served;
-            _app.OnMain(() => { _ = manager.GetActivityItemsAsync(); });
+            _app.OnMain(() => manager.GetActivityItemsAsync()).Wait();
         }
     }
 }

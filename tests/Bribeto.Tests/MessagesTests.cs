@@ -61,8 +61,8 @@ namespace Bribeto.Tests
             Assert.Contains("trip.png", _app.Do("tap Add Photo"));
             Assert.Contains("TOAST Quick Share: Your message was sent.", _app.Do("tap Send"));
 
-            _app.OnMain(() => { _ = MsgManager.Instance.GetData(); });
-            var msg = MsgManager.Instance.Cast<MsgModel>().First(m => m.Text == "Field trip forms are due");
+            _app.OnMain(() => MsgManager.Instance.GetData()).Wait();
+            var msg = _app.OnMain(() => MsgManager.Instance.Cast<MsgModel>().First(m => m.Text == "Field trip forms are due"));
             Assert.Equal(" Grade 5 Math ", msg.Title);
             Assert.Equal((short)800, msg.GetFirstImage().X);
         }
